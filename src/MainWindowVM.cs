@@ -978,7 +978,7 @@ namespace Stokes
 
             // Rescale reports how many objects it changed. Any rescale forces a recalculation even
             // when the scheme was already calculated.
-            int rescaled = Scheme.Rescale();
+            int rescaled = Scheme.Rescale(1);
             bool recalc = !Saves.CurrentUndoScheme.Calculated || (rescaled > 0);
             Saves.AddUndo();
             if (recalc)

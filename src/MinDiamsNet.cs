@@ -6,6 +6,8 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 namespace Stokes {
+	public delegate void WeightUp(double weight);
+
 	/// <summary>
 	/// Finds the smallest standard diameter for core pipes that keeps minimum pressure, and
 	/// optionally maximum speed, in every failure case. It then sizes branch pipes toward end

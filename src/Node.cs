@@ -8,6 +8,7 @@ namespace Stokes {
     /// altitude and limits are stored in SI.
     /// </summary>
     public abstract class Node : Obj {
+        public enum NodeType { source = 0, consumer = 1, splitter = 3, reductor = 4, pump = 5 }
         protected System.Drawing.Point _center = new System.Drawing.Point(0, 0);
         /// <summary>
         /// _center0 is the anchor of a drag. Move offsets from it, and SaveMove or CancelMove

@@ -63,6 +63,7 @@ namespace Stokes {
 		public string Name { get { return this._name; } set { this._name = value; RaisePropertyChanged(); } }
 		public string Text { get { return this._text; } set { this._text = value; RaisePropertyChanged(); } }
 		public int Color { get { return this._color; } set { this._color = value; RaisePropertyChanged(); } }
+		public List<int> Colors { get { return new List<int>(Stokes.Colors.All.Keys); } }
 		public bool Visible { get { return _visible; } set { this._visible = value; RaisePropertyChanged(); } }
 
 

@@ -6,8 +6,6 @@ using System.Windows.Documents;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;
 using MathNet.Numerics.LinearAlgebra.Double.Solvers;
-using MathNet.Numerics.LinearAlgebra.Generic;
-using MathNet.Numerics.LinearAlgebra.Generic.Solvers;
 
 namespace Stokes {
     public class Pipe : Obj {

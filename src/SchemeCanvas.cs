@@ -13,6 +13,7 @@ namespace Stokes
     //-------------------------------------------------------------------------------
     public class SchemeCanvas : Canvas
     {
+        public enum Action { None, Select, SelectShift, SelectCtrl, Scroll, Move, Add, Menu }
         /// <summary>
         /// Shared view model taken from the main window when the canvas is constructed.
         /// </summary>

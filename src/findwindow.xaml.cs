@@ -101,7 +101,7 @@ namespace Stokes
 				y = ((Node)finded).Y; 
 			}
 
-			MainWindow.context.CenterCommand.Execute(new Point(x, y));
+			((System.Windows.Input.ICommand)MainWindow.context.CenterCommand).Execute(new Point(x, y));
 		}
 //Events
 	}
