@@ -12,7 +12,7 @@ namespace Stokes.Tests
         {
             foreach (var lang in new[] { "en", "ru" })
             {
-                var series = (Dictionary<string, List<double>>)typeof(DB).Assembly.GetType("Stokes.ListsDB").GetMethod("GetDictionary").Invoke(null, new object[] { "Diameters_" + lang + ".tsv" });
+                var series = ListsDB.GetDictionary("Diameters_" + lang + ".tsv");
                 Assert.Equal(5, series.Count);
                 Assert.All(series.Values, s => { Assert.Equal(s.OrderBy(d => d), s); Assert.All(s, d => Assert.InRange(d, 0.01, 0.6)); });
             }
