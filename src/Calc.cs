@@ -35,14 +35,6 @@ namespace Stokes
             { "un_m2_s", 1 }, { "un_cm2_s", 1e-4 }, { "un_mm2_s", 1e-6 }
         };
 
-        /// <summary>
-        /// Standard pipe diameters, m, ascending.
-        /// </summary>
-        public static double[] DnormList = {
-            0.010, 0.015, 0.020, 0.025, 0.032, 0.040, 0.050, 0.065, 0.080, 0.100, 0.125, 0.150, 0.200,
-            0.250, 0.300, 0.350, 0.400, 0.450, 0.500, 0.600, 0.700, 0.800, 0.900, 1.000, 1.200, 1.400
-        };
-
         public static double toAbs(double p)
         {
             return p + P0;
@@ -169,12 +161,10 @@ namespace Stokes
         }
 
         /// <summary>
-        /// Smallest listed diameter not below d, or the largest. The list (DnormList by default)
-        /// is ascending.
+        /// Smallest listed diameter not below d, or the largest. The list is ascending.
         /// </summary>
-        public static double DnormCeil(double d, IList<double> list = null)
+        public static double DnormCeil(double d, IList<double> list)
         {
-            list = list ?? DnormList;
             foreach (double x in list)
                 if (x >= d) return x;
             return list[list.Count - 1];
@@ -183,9 +173,8 @@ namespace Stokes
         /// <summary>
         /// Smallest listed diameter above d, or the largest.
         /// </summary>
-        public static double DnormUp(double d, IList<double> list = null)
+        public static double DnormUp(double d, IList<double> list)
         {
-            list = list ?? DnormList;
             foreach (double x in list)
                 if (x > d) return x;
             return list[list.Count - 1];
@@ -194,9 +183,8 @@ namespace Stokes
         /// <summary>
         /// Largest listed diameter below d, or the smallest.
         /// </summary>
-        public static double DnormDown(double d, IList<double> list = null)
+        public static double DnormDown(double d, IList<double> list)
         {
-            list = list ?? DnormList;
             for (int i = list.Count - 1; i >= 0; i--)
                 if (list[i] < d) return list[i];
             return list[0];

@@ -192,8 +192,8 @@ namespace Stokes {
 		public static double Weight_Minimize(CalcNet net) {
 			double w = 0d;
 			// Integer division before widening: 7 branch pipes over 2 ends gives 3, so 2*3*3*4 =
-			// 72. Needs at least one end node.
-			double d = (net.Pipes.Count-net.CorePipes.Count) / net.Ends.Count;
+			// 72. A net without an end node adds nothing.
+			double d = net.Ends.Count == 0 ? 0 : (net.Pipes.Count-net.CorePipes.Count) / net.Ends.Count;
 			return w + net.Ends.Count*d*d*4;
 		}
 

@@ -10,9 +10,9 @@ using Stokes.Properties;
 namespace Stokes
 {
 	/// <summary>
-	/// View model for the minimum diameters window. It holds one MinDiamsNet per net of the current
-	/// calculated snapshot; the nets' pipes are that snapshot's CalcPipes, so Save writes the found
-	/// diameters through it into the scheme.
+	/// View model for the minimum diameters window. It holds one MinDiamsNet per net of a copy of
+	/// the current snapshot, so the history is not changed; Save writes the found diameters from
+	/// that copy into the scheme.
 	/// </summary>
 	public class MinDiamsWindowVM : INotifyPropertyChanged
 	{
@@ -61,16 +61,21 @@ namespace Stokes
 			}
 		}
 		protected string					_result = "";
+		/// <summary>
+		/// The copy of the current snapshot that the nets belong to.
+		/// </summary>
+		protected UndoScheme				_undo;
 
 		//-------------------------------------------------------------------------------------------------
 		public MinDiamsWindowVM()
 		{
-			UndoScheme u = MainWindow.context.Saves.CurrentUndoScheme;
-			foreach (CalcNet net in u.CalcNets)
+			_undo = (UndoScheme)MainWindow.context.Saves.CurrentUndoScheme.Clone();
+			_undo.Precalc();
+			foreach (CalcNet net in _undo.CalcNets)
 			{
 				MinDiamsNet n = new MinDiamsNet(net);
 				// A net is named by its sources, as "id. name" like the node labels.
-				n.Name = string.Join(", ", net.Sources.Select(s => s.Id + ". " + u.Nodes[s.Orig]["Name"]));
+				n.Name = string.Join(", ", net.Sources.Select(s => s.Id + ". " + _undo.Nodes[s.Orig]["Name"]));
 				_nets.Add(n);
 			}
 		}
@@ -118,47 +123,62 @@ namespace Stokes
 
 			bool useVmax = UseVmax;
 			Result = "";
+			// Higher levels go first, as in the calculation, so a net that feeds a reductor or a
+			// pump carries the flow of the net behind it.
+			List<MinDiamsNet> ordered = _nets.OrderByDescending(n => n.Net.Level).ToList();
 			Task.Run(() =>
 			{
 				string result = "";
-				foreach (MinDiamsNet net in nets)
+				foreach (MinDiamsNet net in ordered)
 				{
 					try
 					{
-						net.UseVmax = useVmax;
-						net.Diams = new List<double>(diams);
-						net.Init();
-						// Progress counts the weight of every queue entry, checked or skipped, on top
-						// of the net's own topology work that Init already did.
-						double done = net.Weight - net.Queue.Sum(q => q.Item4);
-						object locker = new object();
-						net.RegisterWeightUpper(w =>
+						// An unchecked net is not sized but still hands its sources' flows on.
+						if (!net.IsChecked)
 						{
-							lock (locker)
+							net.Net.Topology();
+						}
+						else
+						{
+							net.UseVmax = useVmax;
+							net.Diams = new List<double>(diams);
+							net.Init();
+							// Progress counts the weight of every queue entry, checked or skipped, on top
+							// of the net's own topology work that Init already did.
+							double done = net.Weight - net.Queue.Sum(q => q.Item4);
+							object locker = new object();
+							net.RegisterWeightUpper(w =>
 							{
-								done += w;
-								net.Progress = done / net.Weight;
-							}
-						});
-						net.Set4All();
-						result += net.Name + "\n" + net.Log;
+								lock (locker)
+								{
+									done += w;
+									net.Progress = done / net.Weight;
+								}
+							});
+							net.Set4All();
+							result += net.Name + "\n" + net.Log;
+						}
 					}
 					catch (Exception ex)
 					{
 						string m = App.Trans.Translates.ContainsKey("msg_mindiam_exception") ? App.Trans.Translates["msg_mindiam_exception"] : "An error occurred during automatic diameter selection:\n__err__\n\nContact the developer.";
 						result += net.Name + "\n" + m.Replace("__err__", ex.Message) + "\n";
 					}
+					foreach (CalcNode node in net.Net.Sources) node.Qself = node.Q;
 				}
 				Result = result;
 			});
 		}
 
 		/// <summary>
-		/// Puts the found diameters into the scheme and recalculates it.
+		/// Puts the found diameters into the scheme as one undo step and recalculates it.
 		/// </summary>
 		public void Save()
 		{
-			MainWindow.context.Saves.CurrentUndoScheme.ToScheme();
+			foreach (CalcPipe pipe in _undo.CalcPipes)
+			{
+				MainWindow.context.Scheme.Pipes[pipe.Orig].Diameter = pipe.D;
+			}
 			MainWindow.context.SchemeChanged();
 		}
 

@@ -156,6 +156,7 @@ namespace Stokes
             // into the scheme.
             _currentUndo--;
             _scheme.LoadFromSave(CurrentUndoScheme);
+            if (!CurrentUndoScheme.Calculated) { CurrentUndoScheme.Recalc(); }
             RaiseAllPropertiesChanged();
         }
 
@@ -164,12 +165,13 @@ namespace Stokes
             if (!CanRedo) { return; }
             _currentUndo++;
             _scheme.LoadFromSave(CurrentUndoScheme);
+            if (!CurrentUndoScheme.Calculated) { CurrentUndoScheme.Recalc(); }
             RaiseAllPropertiesChanged();
         }
 
         /// <summary>
-        /// The selection with a new guid. Only selected pipes whose both ends are selected go in,
-        /// their Node1 and Node2 turned into positions in the copied nodes.
+        /// The selection with a new guid. A pipe goes in when both its ends are selected, its
+        /// Node1 and Node2 turned into positions in the copied nodes.
         /// </summary>
         public CopyObjs GetCopy()
         {
@@ -188,7 +190,7 @@ namespace Stokes
             {
                 int n1 = int.Parse(u.Pipes[i]["Node1"]);
                 int n2 = int.Parse(u.Pipes[i]["Node2"]);
-                if (!_scheme.Pipes[i].Selected || !copied.ContainsKey(n1) || !copied.ContainsKey(n2)) { continue; }
+                if (!copied.ContainsKey(n1) || !copied.ContainsKey(n2)) { continue; }
                 u.Pipes[i]["Node1"] = copied[n1].ToString();
                 u.Pipes[i]["Node2"] = copied[n2].ToString();
                 c.Pipes.Add(u.Pipes[i]);

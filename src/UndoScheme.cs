@@ -137,6 +137,8 @@ namespace Stokes
 			var s = new UndoScheme(scheme);
 			s.Viscosity = Viscosity;
 			s.Density = Density;
+			s.Eq_Lambda = Eq_Lambda;
+			s.Eq_Air = Eq_Air;
 			s.Width = Width;
 			s.Height = Height;
 			s.ScaleX = ScaleX;

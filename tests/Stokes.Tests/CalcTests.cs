@@ -90,7 +90,6 @@ namespace Stokes.Tests
             Assert.Equal(0.3, Calc.DnormCeil(0.5, list));
             Assert.Equal(0.3, Calc.DnormUp(0.3, list));
             Assert.Equal(0.1, Calc.DnormDown(0.1, list));
-            Assert.Equal(0.1, Calc.DnormCeil(0.09));
         }
     }
 }

@@ -77,6 +77,23 @@ namespace Stokes.Tests
         }
 
         [Fact]
+        public void Init_LoopedNetWithoutEndNode_QueuesItsEntries()
+        {
+            // S feeds A, B and C, with pipes A-B and B-C: every node has a second pipe on its level.
+            var net = new CalcNet(0, 0, 1000, 1e-6, 0, 1);
+            CalcNode s = Node(net, 0), a = Node(net, 1), b = Node(net, 1), c = Node(net, 1);
+            Pipe(net, s, a);
+            Pipe(net, s, b);
+            Pipe(net, s, c);
+            Pipe(net, a, b);
+            Pipe(net, b, c);
+            var m = new MinDiamsNet(net) { Diams = new List<double> { 0.025, 0.05 } };
+            m.Init();
+            Assert.Empty(net.Ends);
+            Assert.Equal(2, m.Queue.Count);
+        }
+
+        [Fact]
         public void CheckAltitudes_FlagsTheConsumerSetTooHigh()
         {
             // Water: a 100 kPa source at 0 m reaches 5 m (49 kPa) but not 20 m (196 kPa).
