@@ -434,19 +434,8 @@ namespace Stokes
                 Info = App.Trans.Translates.ContainsKey("msg_checking_license") ? App.Trans.Translates["msg_checking_license"] : "Сhecking license...";
             }));
 
-            // A registered copy gets a limit above 25, so the m > 25 test below tells the full
-            // version from the free one.
-            int m = Reg.IsRegistered() ? 100500 : 25;
             string Info2;
-            if(m > 25)
-            {
-                Info2 = App.Trans.Translates.ContainsKey("msg_reg_full") ? App.Trans.Translates["msg_reg_full"] : "Full version, no limitations on objects count.";
-            }
-            else
-            {
-                Info2 = App.Trans.Translates.ContainsKey("msg_reg_free") ? App.Trans.Translates["msg_reg_free"] : "Free version, max __max__ objects on scheme.";
-            }
-            Info2 = Info2.Replace("__max__", m.ToString());
+            int m = RegLimit(Reg.IsRegistered(), out Info2);
 
             MainWindow.Self.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new ThreadStart(() =>
             {
@@ -461,6 +450,24 @@ namespace Stokes
             {
                 Info = "";
             }));
+        }
+
+        /// <summary>The object limit and the message for a registered or a free copy.</summary>
+        public static int RegLimit(bool registered, out string Info2)
+        {
+            // A registered copy gets a limit above 25, so the m > 25 test below tells the full
+            // version from the free one.
+            int m = registered ? 100500 : 25;
+            if(m > 25)
+            {
+                Info2 = App.Trans.Translates.ContainsKey("msg_reg_full") ? App.Trans.Translates["msg_reg_full"] : "Full version, no limitations on objects count.";
+            }
+            else
+            {
+                Info2 = App.Trans.Translates.ContainsKey("msg_reg_free") ? App.Trans.Translates["msg_reg_free"] : "Free version, max __max__ objects on scheme.";
+            }
+            Info2 = Info2.Replace("__max__", m.ToString());
+            return m;
         }
 
         //Кнопка новый файл

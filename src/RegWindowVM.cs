@@ -6,7 +6,7 @@ namespace Stokes
 {
 	/// <summary>
 	/// View model for the registration window. A key is entered or removed through Reg, and the
-	/// main window's object limit and Info then follow as in MainWindowVM.CheckReg.
+	/// main window's object limit and Info then follow MainWindowVM.RegLimit, as in CheckReg.
 	/// </summary>
 	public class RegWindowVM : INotifyPropertyChanged
 	{
@@ -58,21 +58,12 @@ namespace Stokes
 
 		//-------------------------------------------------------------------------------------------------
 		/// <summary>
-		/// Sets the same limit and text as MainWindowVM.CheckReg and shows the text to the user.
+		/// Sets the limit and text that MainWindowVM.RegLimit gives and shows the text to the user.
 		/// </summary>
 		protected void setLimit(bool registered)
 		{
-			int m = registered ? 100500 : 25;
 			string info;
-			if (registered)
-			{
-				info = App.Trans.Translates.ContainsKey("msg_reg_full") ? App.Trans.Translates["msg_reg_full"] : "Full version, no limitations on objects count.";
-			}
-			else
-			{
-				info = App.Trans.Translates.ContainsKey("msg_reg_free") ? App.Trans.Translates["msg_reg_free"] : "Free version, max __max__ objects on scheme.";
-			}
-			info = info.Replace("__max__", m.ToString());
+			int m = MainWindowVM.RegLimit(registered, out info);
 			MainWindow.context.MaxObjs = m;
 			MainWindow.context.Info = info;
 
