@@ -166,6 +166,11 @@ namespace Stokes
 					}
 					foreach (CalcNode node in net.Net.Sources) node.Qself = node.Q;
 				}
+				// Once all nets are done, source-type nodes end with Qself 0, so a second Run starts afresh.
+				foreach (CalcNode node in _undo.CalcNodes)
+				{
+					if (CalcNode.SourceTypes.Contains(node.Type)) node.Qself = 0;
+				}
 				Result = result;
 			});
 		}
