@@ -447,10 +447,7 @@ namespace Stokes
             CalcPressures();
             CorrectDirections();
 
-            if (MaxErr < double.PositiveInfinity)
-            {
-                Balanced = true;
-            }
+            Balanced = MaxErr < double.PositiveInfinity;
         }
 
         public void CalcPressures(bool coreOnly=false)
@@ -1108,10 +1105,10 @@ namespace Stokes
                 }
             }
             // After the solve, each node's Q becomes its own draw plus the flows of the pipes that
-            // start at it.
+            // start at it, each with half its own draw, as in InitDebits.
             foreach (CalcPipe p in Pipes)
             {
-                p.Start.Q += p.Q;
+                p.Start.Q += p.Q + p.Qself / 2;
             }
         }
     }

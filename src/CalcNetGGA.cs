@@ -406,6 +406,7 @@ namespace Stokes {
       // Whole-solution balancing on the core graph. Unknowns are the core node pressures followed
       // by the core pipe flows, and each pass refits linear pipe resistances from the previous
       // pass.
+      Iterations = 0;
       directionsChanged = false;
       //подсчёт полного расхода
       fullDebit = 0;
@@ -458,10 +459,7 @@ namespace Stokes {
       }
 
       CalcPressures();
-      // Balanced is only ever set to true here; a failed run leaves whatever value it had before.
-      if (MaxErr < Double.PositiveInfinity) {
-        Balanced = true;
-      }
+      Balanced = MaxErr < Double.PositiveInfinity;
 
 
     } //BalanceDebits
@@ -520,7 +518,7 @@ namespace Stokes {
           matrix[nq + i, p.Start.index_CoreNodes] = -1;
           matrix[nq + i, p.End.index_CoreNodes] = 1;
           matrix[nq + i, nq + i] = fast ? p.rv : p.r;
-          vector[nq + i] = fast ? p.rf : 0.0;
+          vector[nq + i] = fast ? -p.rf : 0.0;
         }
       }
     }
@@ -633,7 +631,7 @@ namespace Stokes {
           setProgress(Iterations);
         }
         App.Log.AddLn("iter "+Iterations + " result: Inf=" + solveInf + ", Impossible=" + solveImpossible + ", errCnt=" + error_cnt +
-        ", make="+iter  +", maxErr=n#"+MaxErrNode.Id+":"+MaxErr);
+        ", make="+iter  +", maxErr=n#"+MaxErrNode?.Id+":"+MaxErr);
 
         // The tolerance grows with progress: koeff = (it/max)^3, so at 50 of 100 passes the limit
         // is 0.125 × BalanceAccuracy and it reaches full accuracy only at the last pass.
@@ -650,9 +648,7 @@ namespace Stokes {
 
       CalcPressures();
       CorrectDirections();
-      if (MaxErr < Double.PositiveInfinity) {
-        Balanced = true;
-      }
+      Balanced = MaxErr < Double.PositiveInfinity;
     }
 
     //расчёт давлений и потерь напора

@@ -33,6 +33,7 @@ namespace Stokes {
 			CalcPipe nObj = (CalcPipe)MemberwiseClone();
 			nObj.Start = null;
 			nObj.End = null;
+			nObj.prevStart = null;
 			nObj.index_Pipes = -1;
 			nObj.index_CorePipes = -1;
 

@@ -264,8 +264,10 @@ namespace Stokes {
 						DebitCorrections[chain.Key] += absoluteDeltaDebits[chain.Key];
 						// The resistance estimate is replaced by a secant slope, the observed
 						// pressure change per unit of flow change. Later steps then use the
-						// measured response instead of the initial per-pipe sum.
-						denominators[chain.Key] = (ChainPressures[chain.Key] - p) / absoluteDeltaDebits[chain.Key];
+						// measured response instead of the initial per-pipe sum. A chain whose flow did not
+						// change keeps its last slope.
+						if (absoluteDeltaDebits[chain.Key] != 0)
+							denominators[chain.Key] = (ChainPressures[chain.Key] - p) / absoluteDeltaDebits[chain.Key];
 						ChainPressures[chain.Key] = p;
 
 						if (minPressure <= Calc.Pvacuum || minPressure > p) {

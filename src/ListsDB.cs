@@ -24,7 +24,7 @@ namespace Stokes
 
                 try {
                     //Read dictionary from file
-                    StreamReader reader = new StreamReader(File.Open(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).ToString() + @"\DB\" + fname, FileMode.Open));
+                    using StreamReader reader = new StreamReader(File.Open(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).ToString() + @"\DB\" + fname, FileMode.Open));
                     string line;
                     int n = 0;
                     string[] buf;
@@ -37,7 +37,7 @@ namespace Stokes
                         buf = line.Split('\u0009');
                         // Lines whose key begins with '#' are comments; lines without a tab are
                         // skipped.
-                        if (buf.Length >= 2 && buf[0].Substring(0, 1) != "#") {
+                        if (buf.Length >= 2 && !buf[0].StartsWith("#")) {
                             // Line breaks, semicolons, dashes and slashes all count as separators,
                             // so "10;20-30" yields three values.
                             buf[1] = buf[1].Replace("\\n", " ").Replace(";", " ").Replace("-", " ").Replace("/", " ");

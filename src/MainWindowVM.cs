@@ -327,8 +327,9 @@ namespace Stokes
                 DialogResult result = saveDialog();
                 if (result == DialogResult.Yes)
                 {
+                    // A cancelled Save As leaves the changes unsaved, and the window open.
                     onSave(null);
-                    return true;
+                    return _saves.SavedUndo == Saves.CurrentUndo;
                 }
                 else if (result == DialogResult.No)
                 {
@@ -627,8 +628,8 @@ namespace Stokes
             
             // The output starts as a white image the size of the scheme, so transparent canvas
             // areas come out white.
-            Bitmap bmp = new Bitmap(Scheme.Width, Scheme.Height);
-            Graphics g = Graphics.FromImage(bmp);
+            using Bitmap bmp = new Bitmap(Scheme.Width, Scheme.Height);
+            using Graphics g = Graphics.FromImage(bmp);
             g.Clear(System.Drawing.Color.White);
             
             if(BgVisible)
@@ -650,6 +651,7 @@ namespace Stokes
                 int left = (Scheme.Width - Scheme.BgImage.PixelWidth) / 2;
                 Rectangle rectangle2 = new Rectangle(left, top, Scheme.BgImage.PixelWidth, Scheme.BgImage.PixelHeight);
                 g.DrawImage(bmp1, rectangle2);
+                bmp1.Dispose();
             }
 
             // At 96 DPI one device-independent unit is one pixel, so the render matches the
@@ -668,6 +670,7 @@ namespace Stokes
             Rectangle rectangle = new Rectangle(0, 0, Scheme.Width, Scheme.Height);
             // The canvas layer is drawn last so it lies on top of the background.
             g.DrawImage(bmp2, rectangle);
+            bmp2.Dispose();
 
             Scheme.BgVisible = BgVisible;
             bmp.Save(saveFileDialog.FileName, System.Drawing.Imaging.ImageFormat.Png);
@@ -829,6 +832,8 @@ namespace Stokes
                 Scheme.UnselectAll();
                 return;
             }
+            if (parameters == null)
+                return;
 
             if (parameters.GetType().IsSubclassOf(typeof(Obj)))
             {

@@ -96,6 +96,9 @@ namespace Stokes
             // written to the core pipes.
             if (pallelResult.IsCompleted)
                 d_final = minGood;
+            // No standard diameter passed every failure case: nothing is sized.
+            if (d_final == double.PositiveInfinity)
+                return false;
 
 
             foreach (var pipe in Net.CorePipes)
@@ -358,7 +361,7 @@ namespace Stokes
                     {
                         var pipe2 = chainInput.Value[j];
                         double Pav = Calc.AvgPressure(Start.Pout, pipe2.End.Min_Pin,Net.Density);
-                        double deltaZ4Ln = Calc.PressureLossH(Start.Z, pipe2.End.Z, Net.Density, Pav);
+                        double deltaZ4Ln = Calc.PressureLossH(pipe1.Start.Z, pipe2.End.Z, Net.Density, Pav);
                         sumL += pipe2.L;
 
                         // The available drop, first pressure minus required end pressure minus
@@ -433,16 +436,16 @@ namespace Stokes
                 var lastPipe = chainInput.Value.Last();
                 foreach (var pipe in chainInput.Value)
                 {
-                    // Only pressures upstream of the final pipe are recomputed here, including
-                    // elevation loss to the end height.
+                    // Only pressures upstream of the final pipe are recomputed here, each pipe with
+                    // its own elevation loss and the loss of a reducer at its end.
                     if (pipe.End == node)
                         break;
                     var loss = Calc.PressureLossL(first, pipe.L, pipe.D, pipe.Q, Net.Density, Net.Viscosity, pipe.n);
-                    var deltaHeightPipe = Calc.PressureLossH(pipe.Start.Z, lastPipe.End.Z, Net.Density, Calc.AvgPressure(first, first - loss, Net.Density));
+                    var deltaHeightPipe = Calc.PressureLossH(pipe.Start.Z, pipe.End.Z, Net.Density, Calc.AvgPressure(first, first - loss, Net.Density));
                     first = first - loss;
                     first = first - deltaHeightPipe;
-                    if (lastPipe.End.Type == 3)
-                        first -= lastPipe.End.Ploss;
+                    if (pipe.End.Type == 3)
+                        first -= pipe.End.Ploss;
                 }
 
                 //далее рассчитываем последний участок с фиксированным конечным давлением, но разными исходными диаметрами и потерями

@@ -117,7 +117,7 @@ namespace Stokes {
 					if(Source_fails == 2) {
 						cntNeed = 0;
 					}
-					if(Source_fails == 1 && Net.Sources.Count > 2) {
+					if(Source_fails == 1 && Net.Sources.Count > 1) {
 						cntNeed = Net.Sources.Count-2;
 					}
 					foreach(CalcNode source in Net.Sources) {

@@ -379,9 +379,10 @@ namespace Stokes
                         matrix[iRow, iRow] = 1;
                         vector[iRow] = 0;
                     } else {
+                        // A pipe of another subnet at this node has no column here.
                         foreach (Pipe r in p.End.Pipes) {
                             int iCol = Pipes.IndexOf(r);
-                            matrix[iRow, iCol] = iCol == iRow ? 1 : -1;
+                            if (iCol >= 0) matrix[iRow, iCol] = iCol == iRow ? 1 : -1;
                         }
                     }
                 }
@@ -398,7 +399,7 @@ namespace Stokes
                     int j = Pipes.IndexOf(p);
                     // At a consumer only the incoming pipes are balanced, against the consumer's
                     // fixed debit.
-                    if (!Consumers.Contains(node) || p.End == node) {
+                    if (j >= 0 && (!Consumers.Contains(node) || p.End == node)) {
                         matrix[i, j] = p.End == node ? 1 : -1;
                     }
                 }
@@ -557,7 +558,7 @@ namespace Stokes
         protected void MinDiams(Action<int> setProgress = null)
         {
             if (Pipes.Count == 0) return;
-            if ((Density <= 0 && Viscosity <= 0)) return;
+            if ((Density <= 0 || Viscosity <= 0)) return;
             CheckAltitudes();
             initMinPs();
             var ret = -1.0;
@@ -765,6 +766,8 @@ namespace Stokes
             var chainsPrDiff = new Dictionary<int, double>();
             var defaultD = Pipes[0]._diameter;
             foreach (Node n in Consumers) {
+                // A consumer on the core (a merge point or upstream of one) keeps the core diameter.
+                if (minPs.ContainsKey(Nodes.IndexOf(n))) continue;
                 int ichain = Nodes.IndexOf(n);
                 chainsLength.Add(ichain, 0);
                 Node curr = n;
@@ -801,7 +804,7 @@ namespace Stokes
                         var jp = Pipes[kv.Value[j]];
                         var avr = Calc.AvgPressure(start.OutputPressure, jp.End.Min_InputPressure, Density);
                         length += jp.LengthEff;
-                        double dpr = pr1 - jp.End.Min_InputPressure - Calc.PressureLossH(start.Altitude, jp.End.Altitude, Density, avr);
+                        double dpr = pr1 - jp.End.Min_InputPressure - Calc.PressureLossH(p.Start.Altitude, jp.End.Altitude, Density, avr);
                         // Pressure reached after this pipe if the drop to node j were spread
                         // evenly by length; the strictest, highest target over all downstream
                         // nodes is kept.

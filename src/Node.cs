@@ -197,11 +197,11 @@ namespace Stokes {
         public string OutputPressure_un { get { return App.Trans.Get(OutputPressure_unk); } }
         public double OutputPressure_val {
             get { return Calc.fromSI(_outputPressure, OutputPressure_unk); }
-            set { _outputPressure = Calc.toSI(value, OutputPressure_unk); RaisePropertyChanged("OutputPressure_val"); RaisePropertyChanged("OutputPressure"); RaisePropertyChanged("LabelText"); }
+            set { _outputPressure = Calc.toSI(value, OutputPressure_unk); RaisePropertyChanged("OutputPressure_val"); RaisePropertyChanged("OutputPressure"); RaisePropertyChanged("OutputHead_val"); RaisePropertyChanged("OutputHead"); RaisePropertyChanged("LabelText"); }
         }
         public double OutputPressure {
             get { return _outputPressure; }
-            set { _outputPressure = value; RaisePropertyChanged("OutputPressure_val"); RaisePropertyChanged("OutputPressure"); RaisePropertyChanged("LabelText"); }
+            set { _outputPressure = value; RaisePropertyChanged("OutputPressure_val"); RaisePropertyChanged("OutputPressure"); RaisePropertyChanged("OutputHead_val"); RaisePropertyChanged("OutputHead"); RaisePropertyChanged("LabelText"); }
         }
 
         public string Min_InputPressure_unk { get { return Properties.Settings.Default.un_Pressure; } }

@@ -169,10 +169,10 @@ namespace Stokes {
 				// A parse failure leaves the expected value as zero, since TryParse sets its out
 				// argument to zero when it fails.
 				Double.TryParse(nextMatch.Groups[2].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out nParam);
-				double tp = Calc.fromSI((double)(GetType().GetProperty(nextMatch.Groups[1].Value).GetValue(this)), nextMatch.Groups[3].Value);
+				double tp = Calc.fromSI(Convert.ToDouble(GetType().GetProperty(nextMatch.Groups[1].Value).GetValue(this)), nextMatch.Groups[3].Value);
 				// Tolerance is a thousandth of the expected value, e.g. expected 2.0 allows up to
 				// 0.002; an expected value of zero allows only an exact match.
-				if (Math.Abs(tp - nParam) > nParam / 1000) d.Add(nextMatch.Groups[1].Value, tp + " != " + nParam);
+				if (Math.Abs(tp - nParam) > nParam / 1000) d[nextMatch.Groups[1].Value] = tp + " != " + nParam;
 			}
 			return d;
 		}

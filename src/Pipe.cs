@@ -140,7 +140,7 @@ namespace Stokes {
             // The write goes to whichever stored node currently plays the Start role. With
             // Direction false, that is Node2.
             set {
-                if (End == value && value != null) throw new Exception("Pipe.Start can't be equals Pipe.End.");
+                if ((_direction ? _node2 : _node1) == value && value != null) throw new Exception("Pipe.Start can't be equals Pipe.End.");
                 if (_direction) {
                     _node1 = value;
                     RaisePropertyChanged("Node1");
@@ -160,7 +160,7 @@ namespace Stokes {
             }
             set {
                 // This mirrors the Start setter. With Direction true, End is Node2.
-                if (Start == value && value != null) throw new Exception("Pipe.End can't be equals Pipe.Start.");
+                if ((_direction ? _node1 : _node2) == value && value != null) throw new Exception("Pipe.End can't be equals Pipe.Start.");
                 if (_direction) {
                     _node2 = value;
                     RaisePropertyChanged("Node2");

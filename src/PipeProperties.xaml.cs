@@ -84,7 +84,8 @@ namespace Stokes
                 // Length computed from the drawing at the old scale. The scheme is rescaled by
                 // entered/drawn length, e.g. 50 entered, 25 drawn gives factor 2.
                 var tmp_len = ((Pipe)DataContext).CalcAutoLength(scale_x, scale_y, ((Pipe)DataContext).Autolength);
-                MainWindow.context.Scheme.Rescale(((Pipe)DataContext).Length / tmp_len);
+                // A pipe with no drawn length in this mode gives no factor.
+                if (tmp_len > 0) MainWindow.context.Scheme.Rescale(((Pipe)DataContext).Length / tmp_len);
                 scale_x = MainWindow.context.Scheme.ScaleX;
                 scale_y = MainWindow.context.Scheme.ScaleY;
             }

@@ -1129,9 +1129,13 @@ namespace Stokes
             {
                 Node n = o as Node;
                 _nodes.Remove(n);
+                _hiddenObjs[n.Type].Add(n);
+                hiddenObjs++;
                 foreach (Pipe p in n.Pipes)
                 {
                     _pipes.Remove(p);
+                    _hiddenObjs[100].Add(p);
+                    hiddenObjs++;
                     (p.Node1 == n ? p.Node2 : p.Node1).Pipes.Remove(p);
                     p.Reset();
                     p.RaiseAllPropertiesChanged();

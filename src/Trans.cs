@@ -33,9 +33,8 @@ namespace Stokes
 			if (lang == "") {
 				lang = Thread.CurrentThread.CurrentCulture.Name;
 			}
-			// The value needs at least two characters, because Substring throws on a shorter
-			// string.
-			lang = lang.Substring(0,2).ToLower();
+			// A shorter value, such as the invariant culture's empty name, falls to English below.
+			if (lang.Length >= 2) lang = lang.Substring(0,2).ToLower();
 
 			if (rulangs.Contains(lang)) {
 				lang = "ru";

@@ -60,8 +60,8 @@ namespace Stokes
             if (Double.IsNaN(x) || Double.IsNaN(y)) {
                 Scheme scheme = MainWindow.context.Scheme;
                 // if visible part of a scene smaller than a presented part, so x,y - will be the center of visible part. Else, will be the scheme center 
-                x = (sv.Width >= scheme.Width * oldZoom) ? scheme.Width / 2.0 : (oldOfsx + sv.ViewportWidth / 2.0) / oldZoom;
-                y = (sv.Height >= scheme.Height * oldZoom) ? scheme.Height / 2.0 : (oldOfsy + sv.ViewportHeight / 2.0) / oldZoom;
+                x = (sv.ViewportWidth >= scheme.Width * oldZoom) ? scheme.Width / 2.0 : (oldOfsx + sv.ViewportWidth / 2.0) / oldZoom;
+                y = (sv.ViewportHeight >= scheme.Height * oldZoom) ? scheme.Height / 2.0 : (oldOfsy + sv.ViewportHeight / 2.0) / oldZoom;
             }
 
             // Keeps scene point (x,y) under the same screen spot: new offset = old offset + x*(new

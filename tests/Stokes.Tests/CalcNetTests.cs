@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using Xunit;
 namespace Stokes.Tests
 {
@@ -33,6 +35,43 @@ namespace Stokes.Tests
             }
             Assert.Equal(1000 * 9.81 * 5, pipes[2].PlossH, 6);
             Assert.True(pipes[1].PlossL > pipes[2].PlossL);
+        }
+
+        // A ring S -> A -> B -> D, A -> C -> D with a branch B -> E that draws on its own length:
+        // one balancing step as BalanceDebits runs it keeps every node's flow equal to its inflow.
+        [Fact]
+        public void RingBalanceStepKeepsEachNodesFlowEqualToItsInflow()
+        {
+            var net = new CalcNet(0, 0, 1000, 1e-6, 0, 1);
+            var nodes = new List<CalcNode>();
+            foreach (byte type in new byte[] { 0, 3, 3, 3, 1, 1 })
+            {
+                var n = new CalcNode { Type = type, Id = nodes.Count + 1, Pout = type == 0 ? 300000 : 0, NetLevel = 0, NetOut = 0, NetIn = type == 0 ? -1 : 0 };
+                nodes.Add(n); net.Nodes.Add(n);
+            }
+            net.Sources.Add(nodes[0]);
+            nodes[4].Qself = 0.002; nodes[5].Qself = 0.001;
+            CalcPipe branch = null;
+            foreach (var ends in new[] { new[] { 0, 1 }, new[] { 1, 2 }, new[] { 1, 3 }, new[] { 2, 4 }, new[] { 3, 4 }, new[] { 2, 5 } })
+            {
+                var p = new CalcPipe { Start = nodes[ends[0]], End = nodes[ends[1]], L = 100 + 50 * net.Pipes.Count, D = 0.05, n = 0.0001, NetLevel = 0, NetIn = 0, NetOut = 0 };
+                p.Start.Pipes.Add(p); p.End.Pipes.Add(p); net.Pipes.Add(p); branch = p;
+            }
+            branch.Qself = 0.0004;
+            net.Topology();
+            // BalanceDebits (which names App, so cannot run here) first sums the net's full debit.
+            typeof(CalcNet).GetField("fullDebit", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(net, 0.0034);
+            net.CalcPressures(true);
+            net.CalcRs();
+            net.CalcErrs();
+            net.MakeMatrix();
+            net.SolveMatrix();
+            net.ApplySolve();
+            foreach (var n in nodes.Skip(1))
+            {
+                double inflow = n.Pipes.Where(p => p.End == n).Sum(p => p.Q - p.Qself / 2);
+                Assert.Equal(inflow, n.Q, 9);
+            }
         }
     }
 }

@@ -103,6 +103,14 @@ namespace Stokes.Tests
             Pipe(net, s, low);
             Pipe(net, low, high);
             Assert.Equal(new[] { high }, new MinDiamsNet(net).CheckAltitudes());
+            // With one source allowed to fail, each of two sources must reach the consumer alone.
+            net = new CalcNet(0, 0, 1000, 1e-6, 0, 1);
+            CalcNode weak = Node(net, 0), strong = Node(net, 0), k = Node(net, 1, 15);
+            weak.Pout = 100000;
+            strong.Pout = 300000;
+            Pipe(net, weak, k);
+            Pipe(net, strong, k);
+            Assert.Equal(new[] { k }, new MinDiamsNet(net).CheckAltitudes());
         }
 
         [Fact]
