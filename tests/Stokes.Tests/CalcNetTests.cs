@@ -43,21 +43,12 @@ namespace Stokes.Tests
         public void RingBalanceStepKeepsEachNodesFlowEqualToItsInflow()
         {
             var net = new CalcNet(0, 0, 1000, 1e-6, 0, 1);
-            var nodes = new List<CalcNode>();
-            foreach (byte type in new byte[] { 0, 3, 3, 3, 1, 1 })
-            {
-                var n = new CalcNode { Type = type, Id = nodes.Count + 1, Pout = type == 0 ? 300000 : 0, NetLevel = 0, NetOut = 0, NetIn = type == 0 ? -1 : 0 };
-                nodes.Add(n); net.Nodes.Add(n);
-            }
-            net.Sources.Add(nodes[0]);
+            var nodes = new[] { 0, 3, 3, 3, 1, 1 }.Select(type => MinDiamsNetTests.Node(net, (byte)type)).ToList();
+            nodes[0].Pout = 300000;
             nodes[4].Qself = 0.002; nodes[5].Qself = 0.001;
-            CalcPipe branch = null;
             foreach (var ends in new[] { new[] { 0, 1 }, new[] { 1, 2 }, new[] { 1, 3 }, new[] { 2, 4 }, new[] { 3, 4 }, new[] { 2, 5 } })
-            {
-                var p = new CalcPipe { Start = nodes[ends[0]], End = nodes[ends[1]], L = 100 + 50 * net.Pipes.Count, D = 0.05, n = 0.0001, NetLevel = 0, NetIn = 0, NetOut = 0 };
-                p.Start.Pipes.Add(p); p.End.Pipes.Add(p); net.Pipes.Add(p); branch = p;
-            }
-            branch.Qself = 0.0004;
+                MinDiamsNetTests.Pipe(net, nodes[ends[0]], nodes[ends[1]]);
+            net.Pipes.Last().Qself = 0.0004;
             net.Topology();
             // BalanceDebits (which names App, so cannot run here) first sums the net's full debit.
             typeof(CalcNet).GetField("fullDebit", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(net, 0.0034);

@@ -15,7 +15,7 @@ namespace Stokes.Tests
             public List<List<CalcObj>> Cases => possibleFailures;
         }
 
-        static CalcNode Node(CalcNet net, byte type, double z = 0)
+        internal static CalcNode Node(CalcNet net, byte type, double z = 0)
         {
             var n = new CalcNode { Type = type, Id = net.Nodes.Count + 1, Z = z, NetLevel = 0, NetOut = 0, NetIn = type == 0 ? -1 : 0 };
             net.Nodes.Add(n);
@@ -23,7 +23,7 @@ namespace Stokes.Tests
             return n;
         }
 
-        static CalcPipe Pipe(CalcNet net, CalcNode a, CalcNode b)
+        internal static CalcPipe Pipe(CalcNet net, CalcNode a, CalcNode b)
         {
             var p = new CalcPipe { Start = a, End = b, NetLevel = 0, NetIn = 0, NetOut = 0, L = 100, D = 0.05 };
             a.Pipes.Add(p);
