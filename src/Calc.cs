@@ -126,9 +126,9 @@ namespace Stokes
             double k = Lambda(Q, D, viscosity, roughness, eqLambda) * L / D * density * V * V;
             if (!isGas(density)) return k / 2;
             double a1 = toAbs(p1);
-            double a2sq = a1 * a1 - k * P0;
-            if (a2sq <= 0) return p1 - Pvacuum;
-            return a1 - Math.Sqrt(a2sq);
+            double a2Squared = a1 * a1 - k * P0;
+            if (a2Squared <= 0) return p1 - Pvacuum;
+            return a1 - Math.Sqrt(a2Squared);
         }
 
         /// <summary>
