@@ -59,15 +59,15 @@ namespace Stokes
         public object Clone(List<CalcObj> skip)
         {
             CalcNet n = new CalcNet(Id, Level, Density, Viscosity, Eq_Lambda, Eq_Air);
-            Dictionary<CalcNode, CalcNode> nl = new Dictionary<CalcNode, CalcNode>();
-            Dictionary<CalcPipe, CalcPipe> pl = new Dictionary<CalcPipe, CalcPipe>();
+            Dictionary<CalcNode, CalcNode> nodeClones = new Dictionary<CalcNode, CalcNode>();
+            Dictionary<CalcPipe, CalcPipe> pipeClones = new Dictionary<CalcPipe, CalcPipe>();
             foreach (CalcNode node in Nodes)
             {
                 if (skip.Contains(node)) continue;
 
-                CalcNode nt = (CalcNode)node.Clone();
-                nl.Add(node, nt);
-                n.Nodes.Add(nt);
+                CalcNode nodeClone = (CalcNode)node.Clone();
+                nodeClones.Add(node, nodeClone);
+                n.Nodes.Add(nodeClone);
             }
             foreach (CalcPipe pipe in Pipes)
             {
@@ -76,22 +76,22 @@ namespace Stokes
                 // ends in the clone.
                 if (skip.Contains(pipe.Start) || skip.Contains(pipe.End)) continue;
 
-                CalcPipe pt = (CalcPipe)pipe.Clone();
-                pt.Start = nl[pipe.Start];
-                pt.End = nl[pipe.End];
-                pl.Add(pipe, pt);
-                n.Pipes.Add(pt);
+                CalcPipe pipeClone = (CalcPipe)pipe.Clone();
+                pipeClone.Start = nodeClones[pipe.Start];
+                pipeClone.End = nodeClones[pipe.End];
+                pipeClones.Add(pipe, pipeClone);
+                n.Pipes.Add(pipeClone);
             }
             foreach (CalcNode node in Nodes)
             {
                 foreach (CalcPipe pipe in node.Pipes)
                 {
-                    if (nl.ContainsKey(node) && pl.ContainsKey(pipe)) nl[node].Pipes.Add(pl[pipe]);
+                    if (nodeClones.ContainsKey(node) && pipeClones.ContainsKey(pipe)) nodeClones[node].Pipes.Add(pipeClones[pipe]);
                 }
             }
             foreach (CalcNode node in Sources)
             {
-                if (nl.ContainsKey(node)) n.Sources.Add(nl[node]);
+                if (nodeClones.ContainsKey(node)) n.Sources.Add(nodeClones[node]);
             }
             return n;
         }

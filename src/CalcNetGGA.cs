@@ -91,20 +91,20 @@ namespace Stokes {
 
     /// <summary>
     /// Copies nodes and pipes not listed in skip, and drops pipes whose end node is skipped,
-    /// because dict would have no entry for it. Pipes go in a second pass after all nodes exist so
+    /// because nodeClones would have no entry for it. Pipes go in a second pass after all nodes exist so
     /// that Start and End can be remapped to the copies. Only Nodes, Pipes and Sources are copied;
     /// the core lists, Ends and levels are left empty until Topology is run on the copy.
     /// </summary>
     public object Clone(List<CalcObj> skip) {
       // The copy is built as CalcNet, not CalcNetGGA.
       var cNet = new CalcNet(Id, Level, Density, Viscosity, Eq_Lambda, Eq_Air);
-      var dict = new Dictionary<CalcNode, CalcNode>();
-      var dict2 = new Dictionary<CalcPipe, CalcPipe>();
+      var nodeClones = new Dictionary<CalcNode, CalcNode>();
+      var pipeClones = new Dictionary<CalcPipe, CalcPipe>();
 
       foreach (var n in Nodes) {
         if (!skip.Contains(n)) {
           var newNode = (CalcNode)n.Clone();
-          dict.Add(n, newNode);
+          nodeClones.Add(n, newNode);
           cNet.Nodes.Add(newNode);
         }
       }
@@ -112,9 +112,9 @@ namespace Stokes {
       foreach (var p in Pipes) {
         if (!skip.Contains(p) && !skip.Contains(p.Start) && !skip.Contains(p.End)) {
           var newPipe = (CalcPipe)p.Clone();
-          newPipe.Start = dict[p.Start];
-          newPipe.End = dict[p.End];
-          dict2.Add(p, newPipe);
+          newPipe.Start = nodeClones[p.Start];
+          newPipe.End = nodeClones[p.End];
+          pipeClones.Add(p, newPipe);
           cNet.Pipes.Add(newPipe);
         }
       }
@@ -123,15 +123,15 @@ namespace Stokes {
       // survived the skip.
       foreach (CalcNode n in Nodes) {
         foreach (CalcPipe p in n.Pipes) {
-          if (dict.ContainsKey(n) && dict2.ContainsKey(p)) {
-            dict[n].Pipes.Add(dict2[p]);
+          if (nodeClones.ContainsKey(n) && pipeClones.ContainsKey(p)) {
+            nodeClones[n].Pipes.Add(pipeClones[p]);
           }
         }
       }
 
       foreach (CalcNode n in Sources) {
-        if (dict.ContainsKey(n)) {
-          cNet.Sources.Add(dict[n]);
+        if (nodeClones.ContainsKey(n)) {
+          cNet.Sources.Add(nodeClones[n]);
         }
       }
 
