@@ -147,18 +147,18 @@ namespace Stokes
                 // Consistency check: delta is the node's Q minus its own draw and its outgoing
                 // flows. With all pipe flows counted, including half their own draws, the result
                 // should be near zero.
-                double min = n.Qself, max = n.Qself, delta = n.Q - n.Qself;
+                double sumOut = n.Qself, sumAll = n.Qself, delta = n.Q - n.Qself;
                 foreach (var p in n.Pipes)
                 {
-                    min += (p.Q + p.Qself / 2) * (p.Start == n ? 1 : 0);
-                    max += (p.Q + p.Qself / 2) * (p.Start == n ? 1 : -1);
+                    sumOut += (p.Q + p.Qself / 2) * (p.Start == n ? 1 : 0);
+                    sumAll += (p.Q + p.Qself / 2) * (p.Start == n ? 1 : -1);
                     delta -= (p.Q + p.Qself / 2) * (p.Start == n ? 1 : 0);
                 }
-                if (Math.Abs(max) > 0.00001 || Math.Abs(delta) > 0.00001)
+                if (Math.Abs(sumAll) > 0.00001 || Math.Abs(delta) > 0.00001)
                 {
                     var scheme=MainWindow.context.Scheme;
                     var nodeIdT=scheme.Nodes[n.Orig].IdT;
-                    App.Log.AddLn($"    ошибка?    n{nodeIdT}: sumAll={max}, sumOut={min}, delta={delta}, Orig={n.Orig}");
+                    App.Log.AddLn($"    ошибка?    n{nodeIdT}: sumAll={sumAll}, sumOut={sumOut}, delta={delta}, Orig={n.Orig}");
                 }
             }
             

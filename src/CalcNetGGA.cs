@@ -186,10 +186,10 @@ namespace Stokes {
       for (int i=0; i<Nodes.Count; i++) {
         var n = Nodes[i];
         if (n.Type==3) {
-          double sumIn = 0, sumAll = 0, delta = n.Q;
+          double sumOut = 0, sumAll = 0, delta = n.Q;
           foreach (var p in n.Pipes) {
             {
-              sumIn += p.Q*(p.Start==n?1:0);
+              sumOut += p.Q*(p.Start==n?1:0);
               sumAll += p.Q*(p.Start==n?1:-1);
               delta -= p.Q* (p.Start == n ? 1 : 0);
             }
@@ -198,7 +198,7 @@ namespace Stokes {
             // Looks up the scheme node by Orig to log its IdT, so Orig has to be a valid key in
             // the scheme's Nodes.
             var n2 = MainWindow.context.Scheme.Nodes[n.Orig];
-            App.Log.AddLn("    ошибка?    n"+n2.IdT+": sumAll="+sumAll+", sumOut="+sumIn+
+            App.Log.AddLn("    ошибка?    n"+n2.IdT+": sumAll="+sumAll+", sumOut="+sumOut+
                           ", delta="+delta+", Orig="+n.Orig);
           }
         }
