@@ -586,7 +586,7 @@ namespace Stokes
             for (int i = 0; i < CorePipes.Count; i++)
             {
                 CalcPipe p = CorePipes[i];
-                double prevP = p.Start.Pout - p.PlossL;
+                double pAfterLoss = p.Start.Pout - p.PlossL;
                 double r;
                 // r is the secant loss-per-flow ratio, used when the current flow and loss are
                 // real. Otherwise it is estimated from a trial loss at a reference pressure and
@@ -612,9 +612,9 @@ namespace Stokes
                 // next. For example, if the pressure after loss drops from 1000 to 990 while Q
                 // rises from 0.10 to 0.12, then rv = 10 / 0.02 = 500.
                 if (p.prevStart != null && p.prevStart == p.Start && p.prevQ != p.Q && p.Q > 0 && p.prevQ > 0
-                    && p.Start.Pout > Calc.Pvacuum && p.prevP != prevP)
+                    && p.Start.Pout > Calc.Pvacuum && p.prevP != pAfterLoss)
                 {
-                    p.rv = (p.prevP - prevP) / (p.Q - p.prevQ);
+                    p.rv = (p.prevP - pAfterLoss) / (p.Q - p.prevQ);
                     p.rf = p.PlossL - p.rv * p.Q;
                 }
                 else
@@ -632,7 +632,7 @@ namespace Stokes
                     zeros++;
                 }
                 p.prevQ = p.Q;
-                p.prevP = prevP;
+                p.prevP = pAfterLoss;
                 p.prevStart = p.Start;
             }
         }
