@@ -735,8 +735,8 @@ namespace Stokes
                 // The first chain into the fusion node is the reference: its last pipe's row
                 // becomes the node's flow balance, and each other chain's last pipe row becomes a
                 // pressure-equality row against it.
-                int maxCIndex = chains.First().Key;
-                CalcPipe cend = chains[maxCIndex].Last();
+                int refKey = chains.First().Key;
+                CalcPipe cend = chains[refKey].Last();
                 vector[cend.index_CorePipes] = n.Qself;
                 foreach (CalcPipe p1 in n.Pipes)
                 {
@@ -769,7 +769,7 @@ namespace Stokes
 
                 foreach (var c in chains)
                 {
-                    if (c.Key != maxCIndex)
+                    if (c.Key != refKey)
                     {
                         CalcPipe pl = c.Value.Last();
 
@@ -786,7 +786,7 @@ namespace Stokes
                             // used and the vector gets no constant term.
                             vec -= (fast ? p1.rf : 0);
                         }
-                        foreach (CalcPipe p1 in chains[maxCIndex])
+                        foreach (CalcPipe p1 in chains[refKey])
                         {
                             matrix[pl.index_CorePipes, p1.index_CorePipes] -= (fast ? p1.rv : p1.r);
                             vec += (fast ? p1.rf : 0);
@@ -794,9 +794,9 @@ namespace Stokes
 
                         vector[pl.index_CorePipes] = vec;
 
-                        vector[pl.index_CorePipes] -= chains[maxCIndex].First().Start.Pout;
+                        vector[pl.index_CorePipes] -= chains[refKey].First().Start.Pout;
                         vector[pl.index_CorePipes] += c.Value.First().Start.Pout;
-                        vector[pl.index_CorePipes] += Calc.PressureLossH(chains[maxCIndex].First().Start.Z, 0, Density, chains[maxCIndex].First().Start.Pout, Eq_Air);
+                        vector[pl.index_CorePipes] += Calc.PressureLossH(chains[refKey].First().Start.Z, 0, Density, chains[refKey].First().Start.Pout, Eq_Air);
                         vector[pl.index_CorePipes] -= Calc.PressureLossH(c.Value.First().Start.Z, 0, Density, c.Value.First().Start.Pout, Eq_Air);
                     }
                 }
