@@ -883,24 +883,24 @@ namespace Stokes
         {
             bool res = false;
 
-            List<CalcNode> Sources1 = new List<CalcNode>();
+            List<CalcNode> stopNodes = new List<CalcNode>();
             foreach (CalcNode n in CoreNodes)
             {
                 if (errs.ContainsKey(n) | Sources.Contains(n))
-                    Sources1.Add(n);
+                    stopNodes.Add(n);
             }
 
             foreach (CalcNode n in CoreNodes)
             {
-                if (!Sources1.Contains(n) || Sources.Contains(n))
+                if (!stopNodes.Contains(n) || Sources.Contains(n))
                     continue;
 
                 if (errs[n] < double.PositiveInfinity)
                     continue;
 
-                Dictionary<int, List<CalcPipe>> chains = Chains2Node(n, Sources1);
+                Dictionary<int, List<CalcPipe>> chains = Chains2Node(n, stopNodes);
 
-                int res1 = 0;
+                int deadChains = 0;
                 foreach (var c in chains)
                 {
                     // A node counts as unreachable when every chain into it starts at a source or
@@ -911,11 +911,11 @@ namespace Stokes
                         if (Sources.Contains(c.Value.First().Start) || errs[c.Value.First().Start] != double.PositiveInfinity)
                         {
                             if (c.Value.Last().End.Pin == Calc.Pvacuum)
-                                res1++;
+                                deadChains++;
                         }
                     }
                 }
-                if (res1 >= chains.Count)
+                if (deadChains >= chains.Count)
                 {
                     res = true;
                     break;

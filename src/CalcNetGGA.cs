@@ -1014,16 +1014,16 @@ namespace Stokes {
     public bool IsSolveImpossible() {
       bool result = false;
 
-      var nn = new List<CalcNode>();
+      var stopNodes = new List<CalcNode>();
       foreach (var n in CoreNodes) {
         if (errs.ContainsKey(n) || Sources.Contains(n)) {
-          nn.Add(n);
+          stopNodes.Add(n);
         }
       }
 
       foreach (var n in CoreNodes) {
-        if (nn.Contains(n) && !Sources.Contains(n) && !(errs[n] < Double.PositiveInfinity)) {
-          var chains = Chains2Node(n, nn);
+        if (stopNodes.Contains(n) && !Sources.Contains(n) && !(errs[n] < Double.PositiveInfinity)) {
+          var chains = Chains2Node(n, stopNodes);
           int cnt = 0;
           foreach (var ch in chains) {
             var p = ch.Value.First();
