@@ -358,20 +358,20 @@ namespace Stokes
 
         protected void FillStat()
         {
-            int c1 = 0, c2 = 0;
+            int noLevelPipes = 0, noLevelNodes = 0;
             foreach (CalcPipe p in Pipes)
             {
-                if (p.Level < 0) c1++;
+                if (p.Level < 0) noLevelPipes++;
             }
             foreach (CalcNode n in Nodes)
             {
-                if (n.Level < 0) c2++;
+                if (n.Level < 0) noLevelNodes++;
             }
 
             // Complexity roughly counts independent loops: pipes minus nodes plus sources,
             // corrected for unreached pipes and nodes. When it is zero or less, the balancing
             // skips iteration.
-            Complexity = Pipes.Count - Nodes.Count + Sources.Count - c1 + c2;
+            Complexity = Pipes.Count - Nodes.Count + Sources.Count - noLevelPipes + noLevelNodes;
         }
 
         public void BalanceDebits(Action<int> setProgress=null)

@@ -384,10 +384,10 @@ namespace Stokes {
 
     //статистика пересчента сети
     protected void FillStat() {
-      int defZ = 0;
+      int noLevelPipes = 0;
       foreach (var p in Pipes) {
         if (p.Level < 0) {
-          defZ++;
+          noLevelPipes++;
         }
       }
       int noLevel = 0;
@@ -398,7 +398,7 @@ namespace Stokes {
       }
 
       Complexity = Pipes.Count - Nodes.Count
-                 + Sources.Count - defZ + noLevel;
+                 + Sources.Count - noLevelPipes + noLevel;
     }
 
     //============ ДРАФТ GGA ==================
