@@ -1024,7 +1024,7 @@ namespace Stokes
             bool res = false;
             int index = -1;
 
-            List<CalcNode> visited = new List<CalcNode>();
+            List<CalcNode> next = new List<CalcNode>();
             List<CalcNode> toCheck = new List<CalcNode> { n };
 
             for (int i = 0; i < CoreNodes.Count; i++)
@@ -1032,12 +1032,12 @@ namespace Stokes
                 if (i > 0)
                 {
                     toCheck.Clear();
-                    foreach (CalcNode n1 in visited)
+                    foreach (CalcNode n1 in next)
                     {
                         toCheck.Add(n1);
                     }
                 }
-                visited.Clear();
+                next.Clear();
 
                 if (toCheck.Count <= 0)
                     break;
@@ -1065,14 +1065,14 @@ namespace Stokes
                         else
                             continue;
 
-                        if (other == n || visited.Count > CoreNodes.Count)
+                        if (other == n || next.Count > CoreNodes.Count)
                         {
                             res = true;
                             index = p.index_CorePipes;
                             break;
                         }
                         else
-                            visited.Add(other);
+                            next.Add(other);
                     }
                     if (res) break;
                 }
