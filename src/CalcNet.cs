@@ -113,7 +113,7 @@ namespace Stokes
         public int Recalc(Action<int> setProgress=null)
         {
             Log = "";
-            long t1 = System.DateTime.Now.Ticks;
+            long t1 = DateTime.Now.Ticks;
 
             InitLevels();
             FillEnds();
@@ -121,14 +121,14 @@ namespace Stokes
             InitDebits();
             FillStat();
 
-            long t2 = System.DateTime.Now.Ticks;
+            long t2 = DateTime.Now.Ticks;
 
             if (setProgress != null)
                 BalanceDebits(setProgress);
             else
                 BalanceDebits();
 
-            long t3 = System.DateTime.Now.Ticks;
+            long t3 = DateTime.Now.Ticks;
 
             // Ticks are 100 ns each, so dividing by 10000 gives milliseconds.
             Time = (t3 - t1) / 10000;
