@@ -763,12 +763,12 @@ namespace Stokes {
           if (p.Q>0 && p.Q<=fullDebit && p.Start.Pout>Calc.Pvacuum && p.PlossL > 0) {
             p.r = p.PlossL / p.Q;
           } else {
-            double avgP = p.Start.Pout > Calc.Pvacuum ? p.Start.Pout : 0;
+            double P0 = p.Start.Pout > Calc.Pvacuum ? p.Start.Pout : 0;
             double Q = Math.Abs(p.prevQ);
             if (Q <= 0 || Q > fullDebit) {
               Q = 5 * Math.PI * Math.Pow(p.D, 2) / 20;
             }
-            p.r = Calc.PressureLossL(avgP, p.L, p.D, Q, Density, Viscosity, p.n, Eq_Lambda)/Q;
+            p.r = Calc.PressureLossL(P0, p.L, p.D, Q, Density, Viscosity, p.n, Eq_Lambda)/Q;
           }
 
           // The tangent slope rv is taken from the change in pressure and flow since the last pass
@@ -878,8 +878,8 @@ namespace Stokes {
       }
 
       //строки узлов с невязкой: -GsRsq + Uhu + .. = Qs
-      foreach (var kaff in errs) {
-        var n = kaff.Key;
+      foreach (var err in errs) {
+        var n = err.Key;
 
         //находим вершину начала самой "левой" ветви
         var chains = Chains2Node(n);
@@ -952,21 +952,21 @@ namespace Stokes {
         starts = new List<CalcNode>();
       }
 
-      var ribChains = new Dictionary<int, List<CalcNode>>();
+      var nodeChains = new Dictionary<int, List<CalcNode>>();
       var chains = new Dictionary<int, List<CalcPipe>>();
-      int iii = 0;
+      int i = 0;
       
       foreach (var p in node.Pipes) {
         if (p.NetOut == Id && p.End == node) {
-          chains.Add(iii, new List<CalcPipe>() { p });
-          ribChains.Add(iii, new List<CalcNode>() { node, p.Start });
-          iii++;
+          chains.Add(i, new List<CalcPipe>() { p });
+          nodeChains.Add(i, new List<CalcNode>() { node, p.Start });
+          i++;
         }
       }
 
       for (int nn = 0; nn < CorePipes.Count; nn++) {
-        bool done = false;
-        foreach (var ch in ribChains) {
+        bool extended = false;
+        foreach (var ch in nodeChains) {
           //ребра отображают вершину
           var n = ch.Value.Last();
 
@@ -975,22 +975,22 @@ namespace Stokes {
             foreach (var rib in n.Pipes) {
               if (rib.NetOut == Id && rib.End == n) {
                 chains[ch.Key].Add(rib);
-                ribChains[ch.Key].Add(rib.Start);
-                done = true;
+                nodeChains[ch.Key].Add(rib.Start);
+                extended = true;
                 break;
               }
             }
           }
 
         }
-        if (!done) {
+        if (!extended) {
           break;
         }
       }
 
       //ветви надо развернуть - потому что заполняли с конца
-      foreach (var ch in ribChains) {
-        ribChains[ch.Key].Reverse();
+      foreach (var ch in nodeChains) {
+        nodeChains[ch.Key].Reverse();
         chains[ch.Key].Reverse();
       }
 
@@ -1129,7 +1129,7 @@ namespace Stokes {
     /// revisit nodes.
     /// </summary>
     protected int IsInCycle(CalcNode n) {
-      bool finded = false;
+      bool found = false;
       int result = -1;
       List<CalcNode> next = new List<CalcNode>();
       List<CalcNode> first = new List<CalcNode>() { n };
@@ -1159,7 +1159,7 @@ namespace Stokes {
               }
 
               if (curr == n) {
-                finded = true;
+                found = true;
                 result = p.index_CorePipes; 
                 break;
               } else {
@@ -1167,11 +1167,11 @@ namespace Stokes {
               }
             }
           }
-          if (finded) {
+          if (found) {
             break;
           }
         }
-        if (finded) {
+        if (found) {
           break;
         }
       }
