@@ -13,7 +13,7 @@ namespace Stokes {
 			{"PressureLossH", "PlossH"}
 		};
 
-		public CalcNode? Start, End, prevStart;
+		public CalcNode Start, End, prevStart;
 
 		public int index_Pipes = -1, index_CorePipes = -1;
 		
@@ -41,7 +41,7 @@ namespace Stokes {
 		}
 
 		public void ChangeDirection() {
-			CalcNode temp = Start!;
+			CalcNode temp = Start;
 			Start = End;
 			End = temp;
 		}

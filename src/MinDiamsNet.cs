@@ -236,8 +236,8 @@ namespace Stokes {
 			else if(Net.Pipes.Count == Net.Nodes.Count && Net.Sources.Count == 1 && Ring_fails == 1) {
 				// Equal pipe and node counts with one source leave one ring. Each of the two pipes
 				// where the chains into the fusion node first diverge gives one case.
-				CalcPipe? pipeA = null, pipeB = null;
-				CalcNode? fNode = null;
+				CalcPipe pipeA = null, pipeB = null;
+				CalcNode fNode = null;
 				foreach(CalcNode node in Net.Nodes) {
 					if(Net.IsFusion(node)) {
 						fNode = node;
@@ -330,7 +330,7 @@ namespace Stokes {
 		/// Returns one chain per incoming pipe, in flow order. The walk is capped at
 		/// Net.Pipes.Count steps, and a node in starts gives no chains.
 		/// </summary>
-		public Dictionary<int, List<CalcPipe>> Chains2Node(CalcNode node, List<CalcNode>? starts = null) {
+		public Dictionary<int, List<CalcPipe>> Chains2Node(CalcNode node, List<CalcNode> starts = null) {
 			if(starts == null) {
 				starts = new List<CalcNode>();
 			}
@@ -594,7 +594,7 @@ namespace Stokes {
 			WeightUpper = dlgt;
 		}
 
-		public event PropertyChangedEventHandler? PropertyChanged;
+		public event PropertyChangedEventHandler PropertyChanged;
 		/// <summary>
 		/// A null name tells listeners that all properties changed.
 		/// </summary>
