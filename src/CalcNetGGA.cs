@@ -674,7 +674,7 @@ namespace Stokes {
           // Non-source nodes start at vacuum, and their Pout is reset too unless their type is a
           // source type, so stale pressures from the last pass do not leak in.
           n.Pin = Calc.Pvacuum;
-          if (!CalcNode.SourceTypes.Contains((int)n.Type)) {
+          if (!CalcNode.SourceTypes.Contains(n.Type)) {
             n.Pout = Calc.Pvacuum;
           }
         }

@@ -149,7 +149,7 @@ namespace Stokes {
 			}
 			// Diams is split into sequence.Count blocks of elgHi. Example: 14 diameters give elgHi
 			// 2 and probe indices 6,0,12,2,10,4,8, then 7,1,13,3,11,5,9.
-			int elgHi = (int)Math.Ceiling((decimal)Diams.Count / (decimal)sequence.Count);
+			int elgHi = (int)Math.Ceiling((decimal)Diams.Count / sequence.Count);
 			for(int elg = 0; elg < elgHi; elg++) {
 				for(int ind = 0; ind < sequence.Count; ind++) {
 					int dInd = sequence[ind]*elgHi + elg;
@@ -255,8 +255,8 @@ namespace Stokes {
 					}
 				}
 				if(pipeA != null && pipeB != null) {
-					possibleFailures.Add(new(){ (CalcPipe)pipeA });
-					possibleFailures.Add(new(){ (CalcPipe)pipeB });
+					possibleFailures.Add(new(){ pipeA });
+					possibleFailures.Add(new(){ pipeB });
 				}
 			}
 			// An empty case keeps the intact net in the queue, so one passing case per diameter is
