@@ -147,12 +147,12 @@ namespace Stokes {
 			if(!IsChecked) {
 				return;
 			}
-			// Diams is split into sequence.Count blocks of elgHi. Example: 14 diameters give elgHi
+			// Diams is split into sequence.Count blocks of blockSize. Example: 14 diameters give blockSize
 			// 2 and probe indices 6,0,12,2,10,4,8, then 7,1,13,3,11,5,9.
-			int elgHi = (int)Math.Ceiling((decimal)Diams.Count / sequence.Count);
-			for(int elg = 0; elg < elgHi; elg++) {
+			int blockSize = (int)Math.Ceiling((decimal)Diams.Count / sequence.Count);
+			for(int offset = 0; offset < blockSize; offset++) {
 				for(int ind = 0; ind < sequence.Count; ind++) {
-					int dInd = sequence[ind]*elgHi + elg;
+					int dInd = sequence[ind]*blockSize + offset;
 					if(dInd >= Diams.Count) {
 						continue;
 					}
@@ -374,16 +374,16 @@ namespace Stokes {
 		}
 
 		protected void CheckD4All(int i) {
-			var queuePipe = Queue[i];
-			double d = queuePipe.Item1;
+			var entry = Queue[i];
+			double d = entry.Item1;
 			// Outside the open window: above a diameter known to pass, or not above one known to
 			// fail. A larger diameter is taken to lose less pressure. The weight is still reported
 			// for progress.
 			if(d > MinGood || d <= MaxBad) {
-				WeightUpper(queuePipe.Item4);
+				WeightUpper(entry.Item4);
 				return;
 			}
-			CalcNet cloneNet = queuePipe.Item3;
+			CalcNet cloneNet = entry.Item3;
 			RefreshQ(cloneNet);
 			cloneNet.Recalc(null);
 			bool ok = true;
@@ -417,9 +417,9 @@ namespace Stokes {
 				if(!ok && d > MaxBad) {
 					MaxBad = d;
 				}
-				Progress += queuePipe.Item4/Weight;
+				Progress += entry.Item4/Weight;
 			}
-			WeightUpper(queuePipe.Item4);
+			WeightUpper(entry.Item4);
 		}
 
 		/// <summary>
