@@ -160,7 +160,6 @@ namespace Stokes {
 					// all pipes at that diameter, work weight).
 					for(int pfi = 0; pfi < possibleFailures.Count; pfi++) {
 						CalcNet nwNet = (CalcNet)Net.Clone(possibleFailures[pfi]);
-						int di = pfi;
 						double curD = Diams[dInd];
 						foreach(CalcPipe pipe in nwNet.Pipes) {
 							pipe.D = curD;
@@ -169,7 +168,7 @@ namespace Stokes {
 						double w = Weight_Recalc(nwNet);
 						w += Weight_Minimize(nwNet);
 						Weight += w;
-						Queue.Add(new Tuple<double, int, CalcNet, double>(curD, di, nwNet, w));
+						Queue.Add(new Tuple<double, int, CalcNet, double>(curD, pfi, nwNet, w));
 					}
 				}
 			}
@@ -190,11 +189,10 @@ namespace Stokes {
 		}
 
 		public static double Weight_Minimize(CalcNet net) {
-			double w = 0d;
 			// Integer division before widening: 7 branch pipes over 2 ends gives 3, so 2*3*3*4 =
 			// 72. A net without an end node adds nothing.
 			double d = net.Ends.Count == 0 ? 0 : (net.Pipes.Count-net.CorePipes.Count) / net.Ends.Count;
-			return w + net.Ends.Count*d*d*4;
+			return net.Ends.Count*d*d*4;
 		}
 
 		public void FillPossibleFailures() {
