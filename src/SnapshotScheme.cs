@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Windows.Media.Imaging;
+
 namespace Stokes
 {
 	/// <summary>
@@ -17,12 +20,12 @@ namespace Stokes
 		/// <summary>
 		/// May be null when the scheme has no background image.
 		/// </summary>
-		public System.Windows.Media.Imaging.BitmapSource BgImage;
+		public BitmapSource BgImage;
 
 		public bool BgVisible;
 
-		public System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>> Nodes = new System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>>();
+		public List<Dictionary<string, string>> Nodes = new List<Dictionary<string, string>>();
 
-		public System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>> Pipes = new System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>>();
+		public List<Dictionary<string, string>> Pipes = new List<Dictionary<string, string>>();
 	}
 }
