@@ -448,7 +448,7 @@ namespace Stokes
                 }
             }
             for (int limit = 0; limit < Pipes.Count; limit++) {
-                bool bugfix = false;
+                bool found = false;
                 foreach (KeyValuePair<int, List<int>> kv in ret) {
                     Node n = Nodes[kv.Value.Last()];
                     if (!Sources.Contains(n)) {
@@ -458,13 +458,13 @@ namespace Stokes
                                 ipipe = Pipes.IndexOf(p);
                                 chainsPipes[kv.Key].Add(ipipe);
                                 ret[kv.Key].Add(Nodes.IndexOf(p.Start));
-                                bugfix = true;
+                                found = true;
                                 break;
                             }
                         }
                         // A non-source node with no incoming pipe stops the extension pass for the
                         // remaining chains.
-                        if (!bugfix) break;
+                        if (!found) break;
                     }
                 }
             }
@@ -596,19 +596,19 @@ namespace Stokes
         }
 
         public void CheckAltitudes() {
-            double maxP = double.PositiveInfinity;
+            double minSourceP = double.PositiveInfinity;
             double p = 0;
             foreach (Node s in Sources) {
                 p = s.OutputPressure + Calc.PressureLossH(0, s.Altitude, Density, s.OutputPressure);
-                if (maxP > p) maxP = p;
+                if (minSourceP > p) minSourceP = p;
             }
             foreach (Node n in Nodes) {
                 if (!Sources.Contains(n)) {
                     // A node is rejected when its minimum input pressure, corrected for altitude,
                     // exceeds the lowest altitude-corrected source pressure; no diameter could
                     // satisfy it.
-                    p = n.Min_InputPressure + Calc.PressureLossH(0, n.Altitude, Density, maxP);
-                    if (p > maxP) {
+                    p = n.Min_InputPressure + Calc.PressureLossH(0, n.Altitude, Density, minSourceP);
+                    if (p > minSourceP) {
                         throw new MessageException((App.Trans.Translates.ContainsKey("msg_mindiam_badpressures")
                             ? App.Trans.Translates["msg_mindiam_badpressures"]
                             : "The pressure of one or more sources is below than minimum allowable for the node #__id__.")
@@ -831,14 +831,14 @@ namespace Stokes
                         if (p._diameter >= Calc.DnormList[Calc.DnormList.Length - 1]) break;
                         pl = Calc.PressureLossL(pr1, p.LengthEff, p._diameter, p.Debit, Density, Viscosity, p.Roughness);
                     }
-                    double maxP = Calc.Speed(p.Debit, p._diameter, pr1 - pl, Density);
-                    while (maxP > p.Max_Speed) {
+                    double speed = Calc.Speed(p.Debit, p._diameter, pr1 - pl, Density);
+                    while (speed > p.Max_Speed) {
                         p._diameter = Calc.DnormUp(p._diameter);
                         // Growing for speed stops at the uniform diameter chosen earlier or at the
                         // largest standard size.
                         if (p._diameter >= defaultD || p._diameter >= Calc.DnormList[Calc.DnormList.Length - 1]) break;
                         pl = Calc.PressureLossL(pr1, p.LengthEff, p._diameter, p.Debit, Density, Viscosity, p.Roughness);
-                        maxP = Calc.Speed(p.Debit, p._diameter, pr1 - pl, Density);
+                        speed = Calc.Speed(p.Debit, p._diameter, pr1 - pl, Density);
                     }
                     pr1 -= pl;
                     if (p.End.Type == (int)NodeType.Splitter) pr1 -= (p.End as Splitter).PressureLoss;
