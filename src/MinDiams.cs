@@ -138,14 +138,14 @@ namespace Stokes
             // With several sources, each scenario keeps one source and lists every other source
             // together with its attached network pipes.
             if (Net.Sources.Count > 1)
-                foreach (var cond in Net.Sources)
+                foreach (var source in Net.Sources)
                 {
                     List<CalcObj> subResult = new List<CalcObj>();
-                    foreach (var cond2 in Net.Sources)
-                        if (cond2 != cond)
+                    foreach (var other in Net.Sources)
+                        if (other != source)
                         {
-                            subResult.Add(cond2);
-                            foreach (var pipe in cond2.Pipes)
+                            subResult.Add(other);
+                            foreach (var pipe in other.Pipes)
                                 if (Net.Pipes.Contains(pipe))
                                     subResult.Add(pipe);
                         }
@@ -216,7 +216,7 @@ namespace Stokes
             // The outer loop is bounded by the pipe count, so a cycle cannot make it run forever.
             for (int m = 0; m < Net.Pipes.Count; m++)
             {
-                bool flag = false;
+                bool found = false;
                 foreach (var nodeEnd in resultNodes)
                 {
                     CalcNode node_ = nodeEnd.Value.Last();
@@ -228,13 +228,13 @@ namespace Stokes
                             {
                                 resultPipes[nodeEnd.Key].Add(pipe);
                                 resultNodes[nodeEnd.Key].Add(pipe.Start);
-                                flag = true;
+                                found = true;
                                 break;
                             }
                         }
                         // If any open chain has no incoming pipe, this pass stops early. Chains
                         // listed after it are not extended in this pass.
-                        if (!flag)
+                        if (!found)
                             break;
                     }
                 }
@@ -394,9 +394,9 @@ namespace Stokes
                     // The diameter is rounded up to a standard size and never reduced below the
                     // current value. A pipe shared by several chains therefore keeps the largest
                     // size.
-                    double n = Calc.MinDiameterP(pipe.Q, pipe.L, first, minPressures[pipe], Net.Density, Net.Viscosity, pipe.n);
-                    n = Calc.DnormCeil(n);
-                    pipe.D = Math.Max(pipe.D, n);
+                    double d = Calc.MinDiameterP(pipe.Q, pipe.L, first, minPressures[pipe], Net.Density, Net.Viscosity, pipe.n);
+                    d = Calc.DnormCeil(d);
+                    pipe.D = Math.Max(pipe.D, d);
                     double loss = Calc.PressureLossL(first, pipe.L, pipe.D, pipe.Q, Net.Density, Net.Viscosity, pipe.n);
                     // At most 5 standard steps up are taken to meet the pressure target, stopping
                     // at the largest standard size.
