@@ -183,7 +183,7 @@ namespace Stokes
             {
                 if (n.NetLevel >= 0)
                 {
-                    if (n.Type == 0) n.Level = 0;
+                    if (n.Type == (int)Node.NodeType.source) n.Level = 0;
                     RInitLevels(n);
                 }
             }
@@ -756,7 +756,7 @@ namespace Stokes
                 }
                 // For node types 4 and above, outflow into pipes of a deeper net level is added to
                 // the demand of this node.
-                if (n.Type >= 4)
+                if (n.Type >= (int)Node.NodeType.reductor)
                 {
                     foreach (CalcPipe p1 in n.Pipes)
                     {

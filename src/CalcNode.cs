@@ -16,7 +16,7 @@ namespace Stokes {
 			{"Altitude", "Z"}
 		};
 
-		public static List<int> SourceTypes = new() { 0, 4, 5 };
+		public static List<int> SourceTypes = new() { (int)Node.NodeType.source, (int)Node.NodeType.reductor, (int)Node.NodeType.pump };
 
 		public List<CalcPipe> Pipes = new();
 		public int index_Nodes = -1, index_CoreNodes = -1;

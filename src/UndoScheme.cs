@@ -456,13 +456,13 @@ namespace Stokes
 			foreach (var node in CalcNodes) node.NetLevel = -1;
 			foreach (var pipe in CalcPipes) pipe.NetLevel = -1;
 			foreach (var node in CalcNodes) {
-				if (node.Type == 0) RNetLevels(node);
+				if (node.Type == (int)Node.NodeType.source) RNetLevels(node);
 			}
 		}
 
 		protected void RNetLevels(CalcNode n)
 		{
-			if (n.Type == 0) n.NetLevel = 0;
+			if (n.Type == (int)Node.NodeType.source) n.NetLevel = 0;
 			var inode = CalcNodes.IndexOf(n);
 			foreach (var ipipe in CalcNodePipes[inode]) {
 				var p = CalcPipes[ipipe];
@@ -474,7 +474,7 @@ namespace Stokes
 				// Crossing into a node of type 4 or above raises the level by one. A type-0 root
 				// at 0 joined to a type-4 node puts that node at level 1, while the joining pipe
 				// stays at 0.
-				var l = n.NetLevel + (n2.Type >= 4 ? 1 : 0);
+				var l = n.NetLevel + (n2.Type >= (int)Node.NodeType.reductor ? 1 : 0);
 				// A node is revisited only when a lower level for it is found.
 				if (n2.NetLevel <= l && n2.NetLevel != -1) continue;
 				n2.NetLevel = l;
