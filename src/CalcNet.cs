@@ -430,7 +430,7 @@ namespace Stokes
                   + (MaxErrNode != null ? $" (n#{MaxErrNode.Id})" : "")
                 );
 
-                double tiMax = Math.Pow((double)Iterations / BalanceMaxIterations, 3);
+                double progressCubed = Math.Pow((double)Iterations / BalanceMaxIterations, 3);
 
                 // The balance target loosens early and tightens with the cube of progress: at
                 // iteration 10 of 100 the limit is 0.001 × 0.001, at 50 it is 0.001 × 0.125, and
@@ -438,7 +438,7 @@ namespace Stokes
                 // early only when no pipe flipped, and either the error is under that target with
                 // a finite solve, or the solve has been infinite or NaN for 50 iterations in a
                 // row, or IsSolveImpossible holds.
-                if ((!directionsChanged && errCnt == 0 && MaxErr < BalanceAccuracy * tiMax) || (!directionsChanged && (errCnt>=50 || isImpossible)))
+                if ((!directionsChanged && errCnt == 0 && MaxErr < BalanceAccuracy * progressCubed) || (!directionsChanged && (errCnt>=50 || isImpossible)))
                     break;
 
                 lastMaxErrTimes++;
