@@ -185,7 +185,7 @@ namespace Stokes {
       // the node's own Q within 1e-5. Mismatches are only logged.
       for (int i=0; i<Nodes.Count; i++) {
         var n = Nodes[i];
-        if (n.Type==3) {
+        if (n.Type==(int)Node.NodeType.splitter) {
           double sumOut = 0, sumAll = 0, delta = n.Q;
           foreach (var p in n.Pipes) {
             {
@@ -225,7 +225,7 @@ namespace Stokes {
         // Sources with a negative NetLevel are not expanded, and their neighbours keep level -1
         // unless another source reaches them.
         if (st.NetLevel >= 0) {
-          if (st.Type==0) {
+          if (st.Type==(int)Node.NodeType.source) {
             st.Level = 0;
           }
           RInitLevels(st);
@@ -717,7 +717,7 @@ namespace Stokes {
 
                 // Only type-3 nodes apply their own loss; other nodes keep their Pout, which may
                 // be a fixed source-type pressure.
-                if (p.End.Type==3) {
+                if (p.End.Type==(int)Node.NodeType.splitter) {
                   p.End.Pout = p.End.Pin - p.End.Ploss;
                 } 
 
@@ -899,7 +899,7 @@ namespace Stokes {
             }
           }
         }
-        if (n.Type!=3 && Ends.Contains(n)) {
+        if (n.Type!=(int)Node.NodeType.splitter && Ends.Contains(n)) {
           vector[p0.index_CorePipes] += n.Q;
         }
 
@@ -1104,7 +1104,7 @@ namespace Stokes {
 
       foreach (var p in inputs) {
         // A type-3 core node with no inbound flow in the solution marks the solution as bad.
-        if (p.Value == 0 && p.Key.Type==3) {
+        if (p.Value == 0 && p.Key.Type==(int)Node.NodeType.splitter) {
           return true;
         }
       }

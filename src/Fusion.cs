@@ -78,7 +78,7 @@ namespace Stokes {
 				chain.Add(p);
 				// The chain ends where the walk leaves the end pipe's output net, or at a node of
 				// type 0 or of type 4 and above.
-				if (n.OutputNet != endPipe.OutputNet || n.Type >= 4 || n.Type == 0) {
+				if (n.OutputNet != endPipe.OutputNet || n.Type >= (int)Node.NodeType.reductor || n.Type == (int)Node.NodeType.source) {
 					break;
 				}
 				int co = 0;
@@ -130,7 +130,7 @@ namespace Stokes {
 				pressure = pressure - pressureLossL - pressureLossH;
 				// A splitter's loss is applied only between pipes, not after the last pipe of the
 				// chain.
-				if (p.End.Type == 3 && p != pipes.Last()) {
+				if (p.End.Type == (int)Node.NodeType.splitter && p != pipes.Last()) {
 					pressure = pressure - ((Splitter)p.End).PressureLoss;
 				}
 			}
