@@ -81,16 +81,16 @@ namespace Stokes {
 				if (n.OutputNet != endPipe.OutputNet || n.Type >= (int)Node.NodeType.reductor || n.Type == (int)Node.NodeType.source) {
 					break;
 				}
-				int co = 0;
+				int lowerPipes = 0;
 				foreach (Pipe p2 in n.Pipes) {
 					if (p2.OutputNet == endPipe.OutputNet && p2.Level < n.Level) {
 						p = p2;
-						co++;
+						lowerPipes++;
 					}
 				}
 				// More than one lower-level pipe of the same output net at this node means it is a
 				// branching point, so the walk stops here.
-				if (co > 1) {
+				if (lowerPipes > 1) {
 					break; // это главная труба
 				}
 				n = p.Start;

@@ -355,7 +355,7 @@ namespace Stokes
                     var pipe1 = chainInput.Value[i];
 
                     double sumL = 0;
-                    double ln_1;
+                    double share;
                     double minPressure = minPressures[pipe1];
                     for (int j = i; j < chainInput.Value.Count; j++)
                     {
@@ -368,9 +368,9 @@ namespace Stokes
                         // elevation loss, is shared by length. For example, a 100 kPa drop over
                         // 300 m of downstream pipe gives a 50 m pipe a 16.7 kPa share. The target
                         // for pipe1 is the strictest value over all downstream ends j.
-                        ln_1 = first - pipe2.End.Min_Pin - deltaZ4Ln;
-                        ln_1 = ln_1 * pipe1.L / sumL;
-                        minPressure = first - ln_1;
+                        share = first - pipe2.End.Min_Pin - deltaZ4Ln;
+                        share = share * pipe1.L / sumL;
+                        minPressure = first - share;
 
                         if (minPressures[pipe1] < minPressure)
                             minPressures[pipe1] = minPressure;
