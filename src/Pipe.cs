@@ -13,7 +13,7 @@ namespace Stokes {
         protected Node _node2;
         protected bool _direction = true;
         protected double _arr1SX, _arr1SY, _arr2SX, _arr2SY, _arrEX, _arrEY;
-        protected double _arrL = 10, _arrPos = 0.0666, _arrAngle = 0.39269908169872414;
+        protected double _arrL = 10, _arrPos = 0.0666, _arrAngle = Math.PI / 8;
         protected int _autolength = 0;
         protected double _length, _lengthCoeff = 1;
         public double _diameter;
