@@ -196,10 +196,10 @@ namespace Stokes {
 
             double bDX = _arrEX - Start.Center.X;
             double bDY = _arrEY - Start.Center.Y;
-            double alpha = Math.Sqrt(Math.Pow(bDX, 2) + Math.Pow(bDY, 2));
+            double len = Math.Sqrt(Math.Pow(bDX, 2) + Math.Pow(bDY, 2));
             // Asin only yields angles from -pi/2 to pi/2, so a direction pointing left needs the
             // reflection on the next line to get the true heading.
-            double beta = Math.Asin(bDY / alpha);
+            double beta = Math.Asin(bDY / len);
             if (bDX < 0) beta = Math.PI - beta; //для второй и третьей четверти
 
             // The first wing is the heading turned one way by _arrAngle. Adding twice the angle
