@@ -91,10 +91,10 @@ namespace Stokes
             }
             for (int i = _nodes.Count - 1; i >= 0; i--)
             {
-                Node p = _nodes[i];
-                p.Reset();
-                _hiddenObjs[p.Type].Add(p);
-                p.RaiseAllPropertiesChanged();
+                Node n = _nodes[i];
+                n.Reset();
+                _hiddenObjs[n.Type].Add(n);
+                n.RaiseAllPropertiesChanged();
             }
             _nodes.Clear();
             _pipes.Clear();
@@ -139,11 +139,11 @@ namespace Stokes
             }
             for (int i = _nodes.Count - 1; i >= 0; i--)
             {
-                Node p = _nodes[i];
-                _nodes.Remove(p);
-                p.Reset();
-                _hiddenObjs[p.Type].Add(p);
-                nodes0.Add(p);
+                Node n = _nodes[i];
+                _nodes.Remove(n);
+                n.Reset();
+                _hiddenObjs[n.Type].Add(n);
+                nodes0.Add(n);
                 hiddenObjs++;
             }
             App.Log.AddLn($"hiddenObjs: {hiddenObjs}; _hiddenObjs.Count: {_hiddenObjs[(byte)0].Count}, {_hiddenObjs[(byte)1].Count}, {_hiddenObjs[(byte)3].Count}, {_hiddenObjs[(byte)4].Count}, {_hiddenObjs[(byte)5].Count}, {_hiddenObjs[(byte)100].Count}");
