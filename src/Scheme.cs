@@ -291,8 +291,7 @@ namespace Stokes
             _lastId = lastId;
             _objsCount = _nodes.Count + _pipes.Count;
             RaiseAllPropertiesChanged();
-            long timeFromStart = DateTime.Now.Ticks;
-            App.Log.AddLn("Time from start: " + ((timeFromStart - App.TStart) / (10000)) + " мс.");
+            App.Log.AddLn("Time from start: " + ((DateTime.Now.Ticks - App.TStart) / TimeSpan.TicksPerMillisecond) + " мс.");
             App.Log.AddLn($"reanimatedObjs: {reanimatedObjs}");
             Precalc();
         }
