@@ -595,9 +595,9 @@ namespace Stokes
             {
                 if (p.Autolength > 0)
                 {
-                    double dl = p.Length;
+                    double oldLength = p.Length;
                     p.Length = p.CalcAutoLength(_scaleX, _scaleY, p.Autolength);
-                    if (dl != p.Length) { res++; }
+                    if (oldLength != p.Length) { res++; }
                 }
             }
             return res;
