@@ -545,8 +545,8 @@ namespace Stokes
             {
                 // _width and _height are still the old size here, which is why they are assigned
                 // only at the end.
-                double qx = (double)w / (double)_width;
-                double qy = (double)h / (double)_height;
+                double qx = (double)w / _width;
+                double qy = (double)h / _height;
                 foreach (Node n in _nodes)
                 {
                     n.Center = new Point((int)Math.Round(n.X * qx), (int)Math.Round(n.Y * qy));
@@ -565,8 +565,8 @@ namespace Stokes
             }
             else
             {
-                int dx = (int)Math.Round((double)(w - _width) / 2.0);
-                int dy = (int)Math.Round((double)(h - _height) / 2.0);
+                int dx = (int)Math.Round((w - _width) / 2.0);
+                int dy = (int)Math.Round((h - _height) / 2.0);
                 foreach (Node n in _nodes)
                 {
                     n.Center = new Point(n.X + dx, n.Y + dy);
@@ -629,10 +629,8 @@ namespace Stokes
                 if (_bgImage != null)
                 {
                     _bgVisible = true;
-                    int newWidth = _width;
-                    int newHeight = _height;
-                    newWidth = Math.Max((int)Math.Round((double)_bgImage.PixelWidth), _width);
-                    newHeight = Math.Max((int)Math.Round((double)_bgImage.PixelHeight), _height);
+                    int newWidth = Math.Max(_bgImage.PixelWidth, _width);
+                    int newHeight = Math.Max(_bgImage.PixelHeight, _height);
                     Resize(newWidth, newHeight);
                 }
                 RaisePropertyChanged("Bg");
@@ -664,10 +662,10 @@ namespace Stokes
             get
             {
                 if (!_bgVisible || _bgImage == null) return null;
-                int dx = (int)Math.Round((double)(_width - _bgImage.PixelWidth) / 2.0);
-                int dy = (int)Math.Round((double)(_height - _bgImage.PixelHeight) / 2.0);
-                int w = (int)Math.Round(Math.Min((double)_bgImage.PixelWidth, (double)_width));
-                int h = (int)Math.Round(Math.Min((double)_bgImage.PixelHeight, (double)_height));
+                int dx = (int)Math.Round((_width - _bgImage.PixelWidth) / 2.0);
+                int dy = (int)Math.Round((_height - _bgImage.PixelHeight) / 2.0);
+                int w = Math.Min(_bgImage.PixelWidth, _width);
+                int h = Math.Min(_bgImage.PixelHeight, _height);
                 return new CroppedBitmap(_bgImage, new System.Windows.Int32Rect(Math.Max(-dx, 0), Math.Max(-dy, 0), w, h));
             }
         }
@@ -681,16 +679,16 @@ namespace Stokes
             get
             {
                 if (!_bgVisible || _bgImage == null) return "0,0,1,1";
-                int dx = (int)Math.Round((double)(_width - _bgImage.PixelWidth) / 2.0);
-                int dy = (int)Math.Round((double)(_height - _bgImage.PixelHeight) / 2.0);
-                int w = (int)Math.Round(Math.Min((double)_bgImage.PixelWidth, (double)_width));
-                int h = (int)Math.Round(Math.Min((double)_bgImage.PixelHeight, (double)_height));
+                int dx = (int)Math.Round((_width - _bgImage.PixelWidth) / 2.0);
+                int dy = (int)Math.Round((_height - _bgImage.PixelHeight) / 2.0);
+                int w = Math.Min(_bgImage.PixelWidth, _width);
+                int h = Math.Min(_bgImage.PixelHeight, _height);
                 dx = dx > 0 ? dx : 0;
                 dy = dy > 0 ? dy : 0;
-                string x = ((double)dx / (double)_width).ToString(CultureInfo.InvariantCulture);
-                string y = ((double)dy / (double)_height).ToString(CultureInfo.InvariantCulture);
-                string width = ((double)w / (double)_width).ToString(CultureInfo.InvariantCulture);
-                string height = ((double)h / (double)_height).ToString(CultureInfo.InvariantCulture);
+                string x = ((double)dx / _width).ToString(CultureInfo.InvariantCulture);
+                string y = ((double)dy / _height).ToString(CultureInfo.InvariantCulture);
+                string width = ((double)w / _width).ToString(CultureInfo.InvariantCulture);
+                string height = ((double)h / _height).ToString(CultureInfo.InvariantCulture);
                 return $"{x},{y},{width},{height}";
             }
         }
