@@ -37,7 +37,7 @@ namespace Stokes
             { (byte)3, new List<Obj>() },
             { (byte)4, new List<Obj>() },
             { (byte)5, new List<Obj>() },
-            { (byte)100, new List<Obj>() }
+            { 100, new List<Obj>() }
         };
         protected ObservableCollection<Obj> _objs = new ObservableCollection<Obj>();
 
@@ -86,7 +86,7 @@ namespace Stokes
             {
                 Pipe p = _pipes[i];
                 p.Reset();
-                _hiddenObjs[(byte)100].Add(p);
+                _hiddenObjs[100].Add(p);
                 p.RaiseAllPropertiesChanged();
             }
             for (int i = _nodes.Count - 1; i >= 0; i--)
@@ -133,7 +133,7 @@ namespace Stokes
                 Pipe p = _pipes[i];
                 _pipes.Remove(p);
                 p.Reset();
-                _hiddenObjs[(byte)100].Add(p);
+                _hiddenObjs[100].Add(p);
                 pipes0.Add(p);
                 hiddenObjs++;
             }
@@ -146,7 +146,7 @@ namespace Stokes
                 nodes0.Add(n);
                 hiddenObjs++;
             }
-            App.Log.AddLn($"hiddenObjs: {hiddenObjs}; _hiddenObjs.Count: {_hiddenObjs[(byte)0].Count}, {_hiddenObjs[(byte)1].Count}, {_hiddenObjs[(byte)3].Count}, {_hiddenObjs[(byte)4].Count}, {_hiddenObjs[(byte)5].Count}, {_hiddenObjs[(byte)100].Count}");
+            App.Log.AddLn($"hiddenObjs: {hiddenObjs}; _hiddenObjs.Count: {_hiddenObjs[0].Count}, {_hiddenObjs[1].Count}, {_hiddenObjs[3].Count}, {_hiddenObjs[4].Count}, {_hiddenObjs[5].Count}, {_hiddenObjs[100].Count}");
             _nodes.Clear();
             _pipes.Clear();
             _lastId = 0;
