@@ -175,8 +175,8 @@ namespace Stokes {
         /// </summary>
         public bool IsSource(int netId) {
             if (OutputNet != netId) return false;
-            if (Type == 0) return true;
-            if (Type >= 4) return true;
+            if (Type == (int)NodeType.source) return true;
+            if (Type >= (int)NodeType.reductor) return true;
             return false;
         }
 

@@ -37,7 +37,7 @@ namespace Stokes {
 		/// <summary>
 		/// These are the element type codes treated as flow sources.
 		/// </summary>
-		public static List<int> SourceTypes = new List<int> { 0, 4, 5 }; //о, вх, к
+		public static List<int> SourceTypes = new List<int> { (int)Node.NodeType.source, (int)Node.NodeType.reductor, (int)Node.NodeType.pump }; //о, вх, к
 
 		/// <summary>
 		/// The element type and Qself keep their values through a reset.

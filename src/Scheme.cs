@@ -32,11 +32,11 @@ namespace Stokes
         /// </summary>
         protected Dictionary<byte, List<Obj>> _hiddenObjs = new Dictionary<byte, List<Obj>>()
         {
-            { (byte)0, new List<Obj>() },
-            { (byte)1, new List<Obj>() },
-            { (byte)3, new List<Obj>() },
-            { (byte)4, new List<Obj>() },
-            { (byte)5, new List<Obj>() },
+            { (int)Node.NodeType.source, new List<Obj>() },
+            { (int)Node.NodeType.consumer, new List<Obj>() },
+            { (int)Node.NodeType.splitter, new List<Obj>() },
+            { (int)Node.NodeType.reductor, new List<Obj>() },
+            { (int)Node.NodeType.pump, new List<Obj>() },
             { 100, new List<Obj>() }
         };
         protected ObservableCollection<Obj> _objs = new ObservableCollection<Obj>();
@@ -110,7 +110,7 @@ namespace Stokes
             _viscosity = 0.0000143;
             _eq_Lambda = 0;
             _eq_Air = 1;
-            _addNode(new Point(50, 200), 0);
+            _addNode(new Point(50, 200), (int)Node.NodeType.source);
             _objsCount = _nodes.Count + _pipes.Count;
             RaiseAllPropertiesChanged();
             Precalc();
@@ -387,7 +387,7 @@ namespace Stokes
                         }
                         // Only consumers (Type 1) add their own flow to the total, and only pipes
                         // (Type 100) add length.
-                        if (o.Type == 1) q += o.Qself;
+                        if (o.Type == (int)Node.NodeType.consumer) q += o.Qself;
                         if (o.Type == 100) l += (o as Pipe).Length;
                     }
                     foreach (KeyValuePair<string, int> kv in k)
@@ -436,7 +436,7 @@ namespace Stokes
                     // reductor, 5 pump. The casts in each case rely on that mapping.
                     switch (SelectedNodes[0].Type)
                     {
-                        case 0:
+                        case (int)Node.NodeType.source:
                             h.Add("Q, " + SelectedNodes[0].Debit_un, SelectedNodes[0].Debit_val.ToString());
                             h.Add("P, " + SelectedNodes[0].OutputPressure_un, SelectedNodes[0].OutputPressure_val.ToString());
                             if (!Calc.isGas(_density))
@@ -445,7 +445,7 @@ namespace Stokes
                             }
                             h.Add("Z, " + SelectedNodes[0].Altitude_un, SelectedNodes[0].Altitude_val.ToString());
                             break;
-                        case 1:
+                        case (int)Node.NodeType.consumer:
                             h.Add("Qself, " + SelectedNodes[0].Qself_un, SelectedNodes[0].Qself_val.ToString());
                             h.Add("Q, " + SelectedNodes[0].Debit_un, SelectedNodes[0].Debit_val.ToString());
                             h.Add("P, " + SelectedNodes[0].InputPressure_un, SelectedNodes[0].InputPressure_val.ToString());
@@ -457,7 +457,7 @@ namespace Stokes
                             }
                             h.Add("Z, " + SelectedNodes[0].Altitude_un, SelectedNodes[0].Altitude_val.ToString());
                             break;
-                        case 3:
+                        case (int)Node.NodeType.splitter:
                             h.Add("Q, " + SelectedNodes[0].Debit_un, SelectedNodes[0].Debit_val.ToString());
                             h.Add("P, " + SelectedNodes[0].InputPressure_un, SelectedNodes[0].InputPressure_val.ToString());
                             h.Add("min P, " + (SelectedNodes[0] as Splitter).Min_InputPressure_un, (SelectedNodes[0] as Splitter).Min_InputPressure_val.ToString());
@@ -468,7 +468,7 @@ namespace Stokes
                             }
                             h.Add("Z, " + SelectedNodes[0].Altitude_un, SelectedNodes[0].Altitude_val.ToString());
                             break;
-                        case 4:
+                        case (int)Node.NodeType.reductor:
                             h.Add("Q, " + SelectedNodes[0].Debit_un, SelectedNodes[0].Debit_val.ToString());
                             h.Add("Pout, " + (SelectedNodes[0] as Reductor).OutputPressure_un, (SelectedNodes[0] as Reductor).OutputPressure_val.ToString());
                             if (!Calc.isGas(_density))
@@ -484,7 +484,7 @@ namespace Stokes
                             }
                             h.Add("Z, " + SelectedNodes[0].Altitude_un, SelectedNodes[0].Altitude_val.ToString());
                             break;
-                        case 5:
+                        case (int)Node.NodeType.pump:
                             h.Add("Q, " + SelectedNodes[0].Debit_un, SelectedNodes[0].Debit_val.ToString());
                             h.Add("Pout, " + (SelectedNodes[0] as Pump).OutputPressure_un, (SelectedNodes[0] as Pump).OutputPressure_val.ToString());
                             if (!Calc.isGas(_density))
@@ -770,7 +770,7 @@ namespace Stokes
             Node n = null;
             switch (type)
             {
-                case 0:
+                case (int)Node.NodeType.source:
                     if (_hiddenObjs[type].Count > 0)
                     {
                         n = _hiddenObjs[type][0] as Node;
@@ -783,7 +783,7 @@ namespace Stokes
                         n = new Source(center);
                     }
                     break;
-                case 1:
+                case (int)Node.NodeType.consumer:
                     if (_hiddenObjs[type].Count > 0)
                     {
                         n = _hiddenObjs[type][0] as Node;
@@ -795,7 +795,7 @@ namespace Stokes
                         n = new Consumer(center);
                     }
                     break;
-                case 3:
+                case (int)Node.NodeType.splitter:
                     if (_hiddenObjs[type].Count > 0)
                     {
                         n = _hiddenObjs[type][0] as Node;
@@ -807,7 +807,7 @@ namespace Stokes
                         n = new Splitter(center);
                     }
                     break;
-                case 4:
+                case (int)Node.NodeType.reductor:
                     if (_hiddenObjs[type].Count > 0)
                     {
                         n = _hiddenObjs[type][0] as Node;
@@ -819,7 +819,7 @@ namespace Stokes
                         n = new Reductor(center);
                     }
                     break;
-                case 5:
+                case (int)Node.NodeType.pump:
                     if (_hiddenObjs[type].Count > 0)
                     {
                         n = _hiddenObjs[type][0] as Node;
@@ -1215,7 +1215,7 @@ namespace Stokes
             }
             foreach (Node node in Nodes)
             {
-                if (node.Type == 0)
+                if (node.Type == (int)Node.NodeType.source)
                 {
                     // Сюда попадают только источники
                     RNetLevels(node);
@@ -1229,7 +1229,7 @@ namespace Stokes
         /// </summary>
         protected void RNetLevels(Node n)
         {
-            if (n.Type == 0)
+            if (n.Type == (int)Node.NodeType.source)
             {
                 n.NetLevel = 0;
             }
@@ -1239,7 +1239,7 @@ namespace Stokes
                 if (pipe.NetLevel < n.NetLevel && pipe.NetLevel != -1) continue;
                 pipe.NetLevel = n.NetLevel;
                 Node n2 = pipe.Node1 == n ? pipe.Node2 : pipe.Node1;
-                int NetLevel2 = n.NetLevel + (n2.Type >= 4 ? 1 : 0);
+                int NetLevel2 = n.NetLevel + (n2.Type >= (int)Node.NodeType.reductor ? 1 : 0);
                 if (n2.NetLevel > NetLevel2 || n2.NetLevel == -1)
                 {
                     n2.NetLevel = NetLevel2;
