@@ -286,7 +286,7 @@ namespace Stokes
             action = Action.None;
             downX = 0; downY = 0;
             moveX = 0; moveY = 0;
-            this.Cursor = System.Windows.Input.Cursors.Arrow;
+            this.Cursor = Cursors.Arrow;
         }
 
         protected override void OnPreviewMouseWheel(MouseWheelEventArgs e)

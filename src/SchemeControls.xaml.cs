@@ -24,7 +24,7 @@ namespace Stokes
             if (presenter == null)
                 return;
 
-            SchemeCanvas canvas = System.Windows.Media.VisualTreeHelper.GetParent(presenter) as SchemeCanvas;
+            SchemeCanvas canvas = VisualTreeHelper.GetParent(presenter) as SchemeCanvas;
             if (canvas == null || canvas.GetType() != typeof(SchemeCanvas))
                 return;
 

@@ -30,7 +30,7 @@ namespace Stokes
             _canExecuteMethod = canExecuteMethod;
         }
 
-        bool System.Windows.Input.ICommand.CanExecute(object parameter)
+        bool ICommand.CanExecute(object parameter)
         {
             // Without a guard the command can execute whenever an action is set.
             if (_canExecuteMethod != null)
@@ -46,7 +46,7 @@ namespace Stokes
             return false;
         }
 
-        void System.Windows.Input.ICommand.Execute(object parameter)
+        void ICommand.Execute(object parameter)
         {
             // The guard is checked again here, so calling Execute directly cannot bypass it.
             if (_canExecuteMethod != null && _canExecuteMethod() == false)
