@@ -32,12 +32,12 @@ namespace Stokes
         /// </summary>
         protected Dictionary<byte, List<Obj>> _hiddenObjs = new Dictionary<byte, List<Obj>>()
         {
-            { (byte)0, new List<Obj>() },
-            { (byte)1, new List<Obj>() },
-            { (byte)3, new List<Obj>() },
-            { (byte)4, new List<Obj>() },
-            { (byte)5, new List<Obj>() },
-            { (byte)100, new List<Obj>() }
+            { (int)Node.NodeType.source, new List<Obj>() },
+            { (int)Node.NodeType.consumer, new List<Obj>() },
+            { (int)Node.NodeType.splitter, new List<Obj>() },
+            { (int)Node.NodeType.reductor, new List<Obj>() },
+            { (int)Node.NodeType.pump, new List<Obj>() },
+            { 100, new List<Obj>() }
         };
         protected ObservableCollection<Obj> _objs = new ObservableCollection<Obj>();
 
@@ -86,15 +86,15 @@ namespace Stokes
             {
                 Pipe p = _pipes[i];
                 p.Reset();
-                _hiddenObjs[(byte)100].Add(p);
+                _hiddenObjs[100].Add(p);
                 p.RaiseAllPropertiesChanged();
             }
             for (int i = _nodes.Count - 1; i >= 0; i--)
             {
-                Node p = _nodes[i];
-                p.Reset();
-                _hiddenObjs[p.Type].Add(p);
-                p.RaiseAllPropertiesChanged();
+                Node n = _nodes[i];
+                n.Reset();
+                _hiddenObjs[n.Type].Add(n);
+                n.RaiseAllPropertiesChanged();
             }
             _nodes.Clear();
             _pipes.Clear();
@@ -110,7 +110,7 @@ namespace Stokes
             _viscosity = 0.0000143;
             _eq_Lambda = 0;
             _eq_Air = 1;
-            _addNode(new Point(50, 200), 0);
+            _addNode(new Point(50, 200), (int)Node.NodeType.source);
             _objsCount = _nodes.Count + _pipes.Count;
             RaiseAllPropertiesChanged();
             Precalc();
@@ -133,20 +133,20 @@ namespace Stokes
                 Pipe p = _pipes[i];
                 _pipes.Remove(p);
                 p.Reset();
-                _hiddenObjs[(byte)100].Add(p);
+                _hiddenObjs[100].Add(p);
                 pipes0.Add(p);
                 hiddenObjs++;
             }
             for (int i = _nodes.Count - 1; i >= 0; i--)
             {
-                Node p = _nodes[i];
-                _nodes.Remove(p);
-                p.Reset();
-                _hiddenObjs[p.Type].Add(p);
-                nodes0.Add(p);
+                Node n = _nodes[i];
+                _nodes.Remove(n);
+                n.Reset();
+                _hiddenObjs[n.Type].Add(n);
+                nodes0.Add(n);
                 hiddenObjs++;
             }
-            App.Log.AddLn($"hiddenObjs: {hiddenObjs}; _hiddenObjs.Count: {_hiddenObjs[(byte)0].Count}, {_hiddenObjs[(byte)1].Count}, {_hiddenObjs[(byte)3].Count}, {_hiddenObjs[(byte)4].Count}, {_hiddenObjs[(byte)5].Count}, {_hiddenObjs[(byte)100].Count}");
+            App.Log.AddLn($"hiddenObjs: {hiddenObjs}; _hiddenObjs.Count: {_hiddenObjs[0].Count}, {_hiddenObjs[1].Count}, {_hiddenObjs[3].Count}, {_hiddenObjs[4].Count}, {_hiddenObjs[5].Count}, {_hiddenObjs[100].Count}");
             _nodes.Clear();
             _pipes.Clear();
             _lastId = 0;
@@ -291,8 +291,7 @@ namespace Stokes
             _lastId = lastId;
             _objsCount = _nodes.Count + _pipes.Count;
             RaiseAllPropertiesChanged();
-            long timeFromStart = DateTime.Now.Ticks;
-            App.Log.AddLn("Time from start: " + ((timeFromStart - App.TStart) / (10000)) + " мс.");
+            App.Log.AddLn("Time from start: " + ((DateTime.Now.Ticks - App.TStart) / TimeSpan.TicksPerMillisecond) + " мс.");
             App.Log.AddLn($"reanimatedObjs: {reanimatedObjs}");
             Precalc();
         }
@@ -388,7 +387,7 @@ namespace Stokes
                         }
                         // Only consumers (Type 1) add their own flow to the total, and only pipes
                         // (Type 100) add length.
-                        if (o.Type == 1) q += o.Qself;
+                        if (o.Type == (int)Node.NodeType.consumer) q += o.Qself;
                         if (o.Type == 100) l += (o as Pipe).Length;
                     }
                     foreach (KeyValuePair<string, int> kv in k)
@@ -437,7 +436,7 @@ namespace Stokes
                     // reductor, 5 pump. The casts in each case rely on that mapping.
                     switch (SelectedNodes[0].Type)
                     {
-                        case 0:
+                        case (int)Node.NodeType.source:
                             h.Add("Q, " + SelectedNodes[0].Debit_un, SelectedNodes[0].Debit_val.ToString());
                             h.Add("P, " + SelectedNodes[0].OutputPressure_un, SelectedNodes[0].OutputPressure_val.ToString());
                             if (!Calc.isGas(_density))
@@ -446,7 +445,7 @@ namespace Stokes
                             }
                             h.Add("Z, " + SelectedNodes[0].Altitude_un, SelectedNodes[0].Altitude_val.ToString());
                             break;
-                        case 1:
+                        case (int)Node.NodeType.consumer:
                             h.Add("Qself, " + SelectedNodes[0].Qself_un, SelectedNodes[0].Qself_val.ToString());
                             h.Add("Q, " + SelectedNodes[0].Debit_un, SelectedNodes[0].Debit_val.ToString());
                             h.Add("P, " + SelectedNodes[0].InputPressure_un, SelectedNodes[0].InputPressure_val.ToString());
@@ -458,7 +457,7 @@ namespace Stokes
                             }
                             h.Add("Z, " + SelectedNodes[0].Altitude_un, SelectedNodes[0].Altitude_val.ToString());
                             break;
-                        case 3:
+                        case (int)Node.NodeType.splitter:
                             h.Add("Q, " + SelectedNodes[0].Debit_un, SelectedNodes[0].Debit_val.ToString());
                             h.Add("P, " + SelectedNodes[0].InputPressure_un, SelectedNodes[0].InputPressure_val.ToString());
                             h.Add("min P, " + (SelectedNodes[0] as Splitter).Min_InputPressure_un, (SelectedNodes[0] as Splitter).Min_InputPressure_val.ToString());
@@ -469,7 +468,7 @@ namespace Stokes
                             }
                             h.Add("Z, " + SelectedNodes[0].Altitude_un, SelectedNodes[0].Altitude_val.ToString());
                             break;
-                        case 4:
+                        case (int)Node.NodeType.reductor:
                             h.Add("Q, " + SelectedNodes[0].Debit_un, SelectedNodes[0].Debit_val.ToString());
                             h.Add("Pout, " + (SelectedNodes[0] as Reductor).OutputPressure_un, (SelectedNodes[0] as Reductor).OutputPressure_val.ToString());
                             if (!Calc.isGas(_density))
@@ -485,7 +484,7 @@ namespace Stokes
                             }
                             h.Add("Z, " + SelectedNodes[0].Altitude_un, SelectedNodes[0].Altitude_val.ToString());
                             break;
-                        case 5:
+                        case (int)Node.NodeType.pump:
                             h.Add("Q, " + SelectedNodes[0].Debit_un, SelectedNodes[0].Debit_val.ToString());
                             h.Add("Pout, " + (SelectedNodes[0] as Pump).OutputPressure_un, (SelectedNodes[0] as Pump).OutputPressure_val.ToString());
                             if (!Calc.isGas(_density))
@@ -546,8 +545,8 @@ namespace Stokes
             {
                 // _width and _height are still the old size here, which is why they are assigned
                 // only at the end.
-                double qx = (double)w / (double)_width;
-                double qy = (double)h / (double)_height;
+                double qx = (double)w / _width;
+                double qy = (double)h / _height;
                 foreach (Node n in _nodes)
                 {
                     n.Center = new Point((int)Math.Round(n.X * qx), (int)Math.Round(n.Y * qy));
@@ -566,8 +565,8 @@ namespace Stokes
             }
             else
             {
-                int dx = (int)Math.Round((double)(w - _width) / 2.0);
-                int dy = (int)Math.Round((double)(h - _height) / 2.0);
+                int dx = (int)Math.Round((w - _width) / 2.0);
+                int dy = (int)Math.Round((h - _height) / 2.0);
                 foreach (Node n in _nodes)
                 {
                     n.Center = new Point(n.X + dx, n.Y + dy);
@@ -596,9 +595,9 @@ namespace Stokes
             {
                 if (p.Autolength > 0)
                 {
-                    double dl = p.Length;
+                    double oldLength = p.Length;
                     p.Length = p.CalcAutoLength(_scaleX, _scaleY, p.Autolength);
-                    if (dl != p.Length) { res++; }
+                    if (oldLength != p.Length) { res++; }
                 }
             }
             return res;
@@ -630,10 +629,8 @@ namespace Stokes
                 if (_bgImage != null)
                 {
                     _bgVisible = true;
-                    int newWidth = _width;
-                    int newHeight = _height;
-                    newWidth = Math.Max((int)Math.Round((double)_bgImage.PixelWidth), _width);
-                    newHeight = Math.Max((int)Math.Round((double)_bgImage.PixelHeight), _height);
+                    int newWidth = Math.Max(_bgImage.PixelWidth, _width);
+                    int newHeight = Math.Max(_bgImage.PixelHeight, _height);
                     Resize(newWidth, newHeight);
                 }
                 RaisePropertyChanged("Bg");
@@ -665,10 +662,10 @@ namespace Stokes
             get
             {
                 if (!_bgVisible || _bgImage == null) return null;
-                int dx = (int)Math.Round((double)(_width - _bgImage.PixelWidth) / 2.0);
-                int dy = (int)Math.Round((double)(_height - _bgImage.PixelHeight) / 2.0);
-                int w = (int)Math.Round(Math.Min((double)_bgImage.PixelWidth, (double)_width));
-                int h = (int)Math.Round(Math.Min((double)_bgImage.PixelHeight, (double)_height));
+                int dx = (int)Math.Round((_width - _bgImage.PixelWidth) / 2.0);
+                int dy = (int)Math.Round((_height - _bgImage.PixelHeight) / 2.0);
+                int w = Math.Min(_bgImage.PixelWidth, _width);
+                int h = Math.Min(_bgImage.PixelHeight, _height);
                 return new CroppedBitmap(_bgImage, new System.Windows.Int32Rect(Math.Max(-dx, 0), Math.Max(-dy, 0), w, h));
             }
         }
@@ -682,16 +679,16 @@ namespace Stokes
             get
             {
                 if (!_bgVisible || _bgImage == null) return "0,0,1,1";
-                int dx = (int)Math.Round((double)(_width - _bgImage.PixelWidth) / 2.0);
-                int dy = (int)Math.Round((double)(_height - _bgImage.PixelHeight) / 2.0);
-                int w = (int)Math.Round(Math.Min((double)_bgImage.PixelWidth, (double)_width));
-                int h = (int)Math.Round(Math.Min((double)_bgImage.PixelHeight, (double)_height));
+                int dx = (int)Math.Round((_width - _bgImage.PixelWidth) / 2.0);
+                int dy = (int)Math.Round((_height - _bgImage.PixelHeight) / 2.0);
+                int w = Math.Min(_bgImage.PixelWidth, _width);
+                int h = Math.Min(_bgImage.PixelHeight, _height);
                 dx = dx > 0 ? dx : 0;
                 dy = dy > 0 ? dy : 0;
-                string x = ((double)dx / (double)_width).ToString(CultureInfo.InvariantCulture);
-                string y = ((double)dy / (double)_height).ToString(CultureInfo.InvariantCulture);
-                string width = ((double)w / (double)_width).ToString(CultureInfo.InvariantCulture);
-                string height = ((double)h / (double)_height).ToString(CultureInfo.InvariantCulture);
+                string x = ((double)dx / _width).ToString(CultureInfo.InvariantCulture);
+                string y = ((double)dy / _height).ToString(CultureInfo.InvariantCulture);
+                string width = ((double)w / _width).ToString(CultureInfo.InvariantCulture);
+                string height = ((double)h / _height).ToString(CultureInfo.InvariantCulture);
                 return $"{x},{y},{width},{height}";
             }
         }
@@ -773,7 +770,7 @@ namespace Stokes
             Node n = null;
             switch (type)
             {
-                case 0:
+                case (int)Node.NodeType.source:
                     if (_hiddenObjs[type].Count > 0)
                     {
                         n = _hiddenObjs[type][0] as Node;
@@ -786,7 +783,7 @@ namespace Stokes
                         n = new Source(center);
                     }
                     break;
-                case 1:
+                case (int)Node.NodeType.consumer:
                     if (_hiddenObjs[type].Count > 0)
                     {
                         n = _hiddenObjs[type][0] as Node;
@@ -798,7 +795,7 @@ namespace Stokes
                         n = new Consumer(center);
                     }
                     break;
-                case 3:
+                case (int)Node.NodeType.splitter:
                     if (_hiddenObjs[type].Count > 0)
                     {
                         n = _hiddenObjs[type][0] as Node;
@@ -810,7 +807,7 @@ namespace Stokes
                         n = new Splitter(center);
                     }
                     break;
-                case 4:
+                case (int)Node.NodeType.reductor:
                     if (_hiddenObjs[type].Count > 0)
                     {
                         n = _hiddenObjs[type][0] as Node;
@@ -822,7 +819,7 @@ namespace Stokes
                         n = new Reductor(center);
                     }
                     break;
-                case 5:
+                case (int)Node.NodeType.pump:
                     if (_hiddenObjs[type].Count > 0)
                     {
                         n = _hiddenObjs[type][0] as Node;
@@ -1218,7 +1215,7 @@ namespace Stokes
             }
             foreach (Node node in Nodes)
             {
-                if (node.Type == 0)
+                if (node.Type == (int)Node.NodeType.source)
                 {
                     // Сюда попадают только источники
                     RNetLevels(node);
@@ -1232,7 +1229,7 @@ namespace Stokes
         /// </summary>
         protected void RNetLevels(Node n)
         {
-            if (n.Type == 0)
+            if (n.Type == (int)Node.NodeType.source)
             {
                 n.NetLevel = 0;
             }
@@ -1242,7 +1239,7 @@ namespace Stokes
                 if (pipe.NetLevel < n.NetLevel && pipe.NetLevel != -1) continue;
                 pipe.NetLevel = n.NetLevel;
                 Node n2 = pipe.Node1 == n ? pipe.Node2 : pipe.Node1;
-                int NetLevel2 = n.NetLevel + (n2.Type >= 4 ? 1 : 0);
+                int NetLevel2 = n.NetLevel + (n2.Type >= (int)Node.NodeType.reductor ? 1 : 0);
                 if (n2.NetLevel > NetLevel2 || n2.NetLevel == -1)
                 {
                     n2.NetLevel = NetLevel2;
