@@ -752,8 +752,8 @@ namespace Stokes
 
             // AddPipes starts from the clicked node. canAddPipes requires at least one selected
             // node.
-            Node p = ((Node)parameters);
-            Scheme.AddPipes(p);
+            Node node = (Node)parameters;
+            Scheme.AddPipes(node);
             Saves.AddUndo();
             Saves.CurrentUndoScheme.Recalc();
         }
@@ -894,11 +894,11 @@ namespace Stokes
                     // Inside the rectangle, an object ends up selected in None or Shift mode, and
                     // in Ctrl mode only when it was not selected before. Outside the rectangle,
                     // earlier selections are kept only in Shift or Ctrl mode.
-                    var rule1 = x >= minx && x <= maxx && y >= miny && y <= maxy;
+                    var inside = x >= minx && x <= maxx && y >= miny && y <= maxy;
 
                     bool select;
-                    if (rule1 && (mod == selectMod.None || mod == selectMod.Shift || !o.Selected0) ||
-                        !rule1 && o.Selected0 && (mod == selectMod.Shift || mod == selectMod.Ctrl))
+                    if (inside && (mod == selectMod.None || mod == selectMod.Shift || !o.Selected0) ||
+                        !inside && o.Selected0 && (mod == selectMod.Shift || mod == selectMod.Ctrl))
                         select = true;
                     else
                         select = false;
