@@ -83,7 +83,7 @@ namespace Stokes
             {
                 // The IsActive properties act as one radio group over _nodeTypeButton; a null
                 // value means no node type is chosen.
-                return _nodeTypeButton == null ? true : false;
+                return _nodeTypeButton == null;
             }
             set
             {
@@ -107,7 +107,7 @@ namespace Stokes
         {
             get
             {
-                return _nodeTypeButton == 0 ? true : false;
+                return _nodeTypeButton == 0;
             }
             set
             {
@@ -127,7 +127,7 @@ namespace Stokes
         {
             get
             {
-                return _nodeTypeButton == 1 ? true : false;
+                return _nodeTypeButton == 1;
             }
             set
             {
@@ -147,7 +147,7 @@ namespace Stokes
         {
             get
             {
-                return _nodeTypeButton == 2 ? true : false;
+                return _nodeTypeButton == 2;
             }
             set
             {
@@ -167,7 +167,7 @@ namespace Stokes
         {
             get
             {
-                return _nodeTypeButton == 3 ? true : false;
+                return _nodeTypeButton == 3;
             }
             set
             {
@@ -187,7 +187,7 @@ namespace Stokes
         {
             get
             {
-                return _nodeTypeButton == 4 ? true : false;
+                return _nodeTypeButton == 4;
             }
             set
             {
@@ -207,7 +207,7 @@ namespace Stokes
         {
             get
             {
-                return _nodeTypeButton == 5 ? true : false;
+                return _nodeTypeButton == 5;
             }
             set
             {
