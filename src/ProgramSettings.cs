@@ -34,7 +34,7 @@ namespace Stokes
             Settings.Default.SchemeHeight = decimal.Parse(SchemeHeight.Text);
             Settings.Default.Save();
             // Settings are saved before the main window is refreshed, so it reads the new units.
-            rew();
+            refreshMainWindow();
         }
 
         // Параметры из объектов
@@ -64,7 +64,7 @@ namespace Stokes
             ParamToObj();
         }
 
-        void rew()
+        void refreshMainWindow()
         {
             // Every property is raised because any of the units may have changed.
             MainWindow.context.RaiseAllPropertiesChanged();
