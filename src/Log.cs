@@ -54,7 +54,7 @@ namespace Stokes {
 			}
 		}
 
-		public event PropertyChangedEventHandler? PropertyChanged;
+		public event PropertyChangedEventHandler PropertyChanged;
 		protected void RaisePropertyChanged([CallerMemberName] string propertyName = "", bool allProperties = false) {
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(allProperties ? null : propertyName));
 		}
