@@ -83,7 +83,7 @@ namespace Stokes
             {
                 // The IsActive properties act as one radio group over _nodeTypeButton; a null
                 // value means no node type is chosen.
-                return _nodeTypeButton == null ? true : false;
+                return _nodeTypeButton == null;
             }
             set
             {
@@ -107,7 +107,7 @@ namespace Stokes
         {
             get
             {
-                return _nodeTypeButton == 0 ? true : false;
+                return _nodeTypeButton == 0;
             }
             set
             {
@@ -127,7 +127,7 @@ namespace Stokes
         {
             get
             {
-                return _nodeTypeButton == 1 ? true : false;
+                return _nodeTypeButton == 1;
             }
             set
             {
@@ -147,7 +147,7 @@ namespace Stokes
         {
             get
             {
-                return _nodeTypeButton == 2 ? true : false;
+                return _nodeTypeButton == 2;
             }
             set
             {
@@ -167,7 +167,7 @@ namespace Stokes
         {
             get
             {
-                return _nodeTypeButton == 3 ? true : false;
+                return _nodeTypeButton == 3;
             }
             set
             {
@@ -187,7 +187,7 @@ namespace Stokes
         {
             get
             {
-                return _nodeTypeButton == 4 ? true : false;
+                return _nodeTypeButton == 4;
             }
             set
             {
@@ -207,7 +207,7 @@ namespace Stokes
         {
             get
             {
-                return _nodeTypeButton == 5 ? true : false;
+                return _nodeTypeButton == 5;
             }
             set
             {
@@ -752,8 +752,8 @@ namespace Stokes
 
             // AddPipes starts from the clicked node. canAddPipes requires at least one selected
             // node.
-            Node p = ((Node)parameters);
-            Scheme.AddPipes(p);
+            Node node = (Node)parameters;
+            Scheme.AddPipes(node);
             Saves.AddUndo();
             Saves.CurrentUndoScheme.Recalc();
         }
@@ -894,11 +894,11 @@ namespace Stokes
                     // Inside the rectangle, an object ends up selected in None or Shift mode, and
                     // in Ctrl mode only when it was not selected before. Outside the rectangle,
                     // earlier selections are kept only in Shift or Ctrl mode.
-                    var rule1 = x >= minx && x <= maxx && y >= miny && y <= maxy;
+                    var inside = x >= minx && x <= maxx && y >= miny && y <= maxy;
 
                     bool select;
-                    if (rule1 && (mod == selectMod.None || mod == selectMod.Shift || !o.Selected0) ||
-                        !rule1 && o.Selected0 && (mod == selectMod.Shift || mod == selectMod.Ctrl))
+                    if (inside && (mod == selectMod.None || mod == selectMod.Shift || !o.Selected0) ||
+                        !inside && o.Selected0 && (mod == selectMod.Shift || mod == selectMod.Ctrl))
                         select = true;
                     else
                         select = false;
