@@ -83,8 +83,8 @@ namespace Stokes {
                 if (typeof(Consumer).GetProperty(row.Name + "_unk") == null) continue;
                 // Presets hold SI values; each is converted to the field's current unit and
                 // written with the invariant culture so save() sees a dot separator.
-                string u = typeof(Consumer).GetProperty(row.Name + "_unk").GetValue((Consumer)this.DataContext).ToString();
-                ((TextBox)row).Text = Calc.fromSI(dict[row.Name], u).ToString((IFormatProvider)CultureInfo.InvariantCulture);
+                string u = typeof(Consumer).GetProperty(row.Name + "_unk").GetValue(this.DataContext).ToString();
+                ((TextBox)row).Text = Calc.fromSI(dict[row.Name], u).ToString(CultureInfo.InvariantCulture);
             }
         }
     }

@@ -106,8 +106,8 @@ namespace Stokes
                 if (row.GetType() != typeof(TextBox)) continue;
                 if (!dict.ContainsKey(row.Name)) continue;
                 if (typeof(Pipe).GetProperty(row.Name + "_unk") == null) continue;
-                string u = typeof(Pipe).GetProperty(row.Name + "_unk").GetValue((Pipe)this.DataContext).ToString();
-                ((TextBox)row).Text = Calc.fromSI(dict[row.Name], u).ToString((IFormatProvider)CultureInfo.InvariantCulture);
+                string u = typeof(Pipe).GetProperty(row.Name + "_unk").GetValue(this.DataContext).ToString();
+                ((TextBox)row).Text = Calc.fromSI(dict[row.Name], u).ToString(CultureInfo.InvariantCulture);
             }
         }
 

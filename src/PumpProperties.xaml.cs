@@ -83,8 +83,8 @@ namespace Stokes
                 if (typeof(Pump).GetProperty(row.Name + "_unk") == null) continue;
                 // The unit property gives the field's display unit; the SI preset value is
                 // converted to it and written with the invariant culture.
-                string u = typeof(Pump).GetProperty(row.Name + "_unk").GetValue((Pump)this.DataContext).ToString();
-                ((TextBox)row).Text = Calc.fromSI(dict[row.Name], u).ToString((IFormatProvider)CultureInfo.InvariantCulture);
+                string u = typeof(Pump).GetProperty(row.Name + "_unk").GetValue(this.DataContext).ToString();
+                ((TextBox)row).Text = Calc.fromSI(dict[row.Name], u).ToString(CultureInfo.InvariantCulture);
             }
         }
     }

@@ -83,7 +83,7 @@ namespace Stokes
                 if (typeof(Reductor).GetProperty(c.Name + "_unk") == null) { continue; }
                 // The preset value is stored in SI; it is converted to the unit the node currently
                 // shows for that field, read by reflection from the "_unk" property.
-                String unk = typeof(Reductor).GetProperty(c.Name + "_unk").GetValue((((Reductor)this.DataContext)), null).ToString();
+                String unk = typeof(Reductor).GetProperty(c.Name + "_unk").GetValue(this.DataContext, null).ToString();
                 ((TextBox)c).Text = Calc.fromSI(l[c.Name], unk).ToString(CultureInfo.InvariantCulture);
             }
         }
@@ -145,7 +145,7 @@ namespace Stokes
                 if (c.GetType() != typeof(TextBox)) { continue; }
                 if (!l.ContainsKey(c.Name)) { continue; }
                 if (typeof(Source).GetProperty(c.Name + "_unk") == null) { continue; }
-                String unk = typeof(Source).GetProperty(c.Name + "_unk").GetValue((((Source)this.DataContext)), null).ToString();
+                String unk = typeof(Source).GetProperty(c.Name + "_unk").GetValue(this.DataContext, null).ToString();
                 ((TextBox)c).Text = Calc.fromSI(l[c.Name], unk).ToString(CultureInfo.InvariantCulture);
             }
         }
@@ -207,7 +207,7 @@ namespace Stokes
                 if (c.GetType() != typeof(TextBox)) { continue; }
                 if (!l.ContainsKey(c.Name)) { continue; }
                 if (typeof(Splitter).GetProperty(c.Name + "_unk") == null) { continue; }
-                String unk = typeof(Splitter).GetProperty(c.Name + "_unk").GetValue((((Splitter)this.DataContext)), null).ToString();
+                String unk = typeof(Splitter).GetProperty(c.Name + "_unk").GetValue(this.DataContext, null).ToString();
                 ((TextBox)c).Text = Calc.fromSI(l[c.Name], unk).ToString(CultureInfo.InvariantCulture);
             }
         }

@@ -70,8 +70,8 @@ namespace Stokes {
                 if (typeof(Scheme).GetProperty(row.Name + "_unk") == null) continue;
                 // Preset values are SI and are converted to the unit currently shown before being
                 // written as invariant-culture text.
-                string u = typeof(Scheme).GetProperty(row.Name + "_unk").GetValue((Scheme)this.DataContext).ToString();
-                ((TextBox)row).Text = Calc.fromSI(dict[row.Name], u).ToString((IFormatProvider)CultureInfo.InvariantCulture);
+                string u = typeof(Scheme).GetProperty(row.Name + "_unk").GetValue(this.DataContext).ToString();
+                ((TextBox)row).Text = Calc.fromSI(dict[row.Name], u).ToString(CultureInfo.InvariantCulture);
             }
         }
     }
