@@ -19,10 +19,10 @@ namespace Stokes
 			InitializeComponent();
 
 			foreach (var item in scheme.Nodes) {
-				objs[item.Id] = (Obj)item;
+				objs[item.Id] = item;
 			}
 			foreach (var item in scheme.Pipes) {
-				objs[item.Id] = (Obj)item;
+				objs[item.Id] = item;
 			}
 			// The box is prefilled only when exactly one object is selected.
 			if (scheme.SelectedObjs.Count == 1) {
@@ -70,14 +70,14 @@ namespace Stokes
 			Scheme scheme = (Scheme)this.DataContext;
 			foreach (Node node in scheme.Nodes) {
 				if (node.Id == id) {
-					finded = (Obj)node;
+					finded = node;
 					break;
 				}
 			}
 			if (finded == null) {
 				foreach (Pipe pipe in scheme.Pipes) {
 					if (pipe.Id == id) {
-						finded = (Obj)pipe;
+						finded = pipe;
 						break;
 					}
 				}
