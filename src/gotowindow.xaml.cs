@@ -65,40 +65,40 @@ namespace Stokes
 				return;
 			}
 
-			Obj finded = null;
+			Obj found = null;
 			// Nodes are searched before pipes, so a node wins when the Ids coincide.
 			Scheme scheme = (Scheme)this.DataContext;
 			foreach (Node node in scheme.Nodes) {
 				if (node.Id == id) {
-					finded = node;
+					found = node;
 					break;
 				}
 			}
-			if (finded == null) {
+			if (found == null) {
 				foreach (Pipe pipe in scheme.Pipes) {
 					if (pipe.Id == id) {
-						finded = pipe;
+						found = pipe;
 						break;
 					}
 				}
 			}
 
-			if (finded == null) {
+			if (found == null) {
 				return;
 			}
 
 			((Scheme)this.DataContext).UnselectAll();
-			((Scheme)this.DataContext).Select(finded);
+			((Scheme)this.DataContext).Select(found);
 
 			// A pipe is centred on its midpoint with integer division. For example, nodes at
 			// (10,0) and (31,40) give (20,20).
 			int x, y = 0;
-			if (finded.GetType() == typeof(Pipe)) {
-				x = (((Pipe)finded).Node1.X + ((Pipe)finded).Node2.X) / 2;
-				y = (((Pipe)finded).Node1.Y + ((Pipe)finded).Node2.Y) / 2;
+			if (found.GetType() == typeof(Pipe)) {
+				x = (((Pipe)found).Node1.X + ((Pipe)found).Node2.X) / 2;
+				y = (((Pipe)found).Node1.Y + ((Pipe)found).Node2.Y) / 2;
 			}else{
-				x = ((Node)finded).X; 
-				y = ((Node)finded).Y; 
+				x = ((Node)found).X; 
+				y = ((Node)found).Y; 
 			}
 
 			((System.Windows.Input.ICommand)MainWindow.context.CenterCommand).Execute(new Point(x, y));
