@@ -71,20 +71,20 @@ namespace Stokes
         /// </summary>
         protected void Selector_Changed(object sender, SelectionChangedEventArgs e)
         {
-            String t = ((ComboBox)sender).SelectedItem.ToString();
-            if (!((Reductor)this.DataContext).Dictionary.ContainsKey(t)) { return; }
-            Dictionary<String, Double> l = ((Reductor)this.DataContext).Dictionary[t];
+            String sel = ((ComboBox)sender).SelectedItem.ToString();
+            if (!((Reductor)this.DataContext).Dictionary.ContainsKey(sel)) { return; }
+            Dictionary<String, Double> dict = ((Reductor)this.DataContext).Dictionary[sel];
             // Only TextBoxes whose Name is both a key in the preset and the prefix of a matching
             // "_unk" property on the node are filled; other controls are skipped.
             foreach (FrameworkElement c in Grid.Children)
             {
                 if (c.GetType() != typeof(TextBox)) { continue; }
-                if (!l.ContainsKey(c.Name)) { continue; }
+                if (!dict.ContainsKey(c.Name)) { continue; }
                 if (typeof(Reductor).GetProperty(c.Name + "_unk") == null) { continue; }
                 // The preset value is stored in SI; it is converted to the unit the node currently
                 // shows for that field, read by reflection from the "_unk" property.
                 String unk = typeof(Reductor).GetProperty(c.Name + "_unk").GetValue(this.DataContext, null).ToString();
-                ((TextBox)c).Text = Calc.fromSI(l[c.Name], unk).ToString(CultureInfo.InvariantCulture);
+                ((TextBox)c).Text = Calc.fromSI(dict[c.Name], unk).ToString(CultureInfo.InvariantCulture);
             }
         }
 
@@ -137,16 +137,16 @@ namespace Stokes
         /// </summary>
         protected void Selector_Changed(object sender, SelectionChangedEventArgs e)
         {
-            String t = ((ComboBox)sender).SelectedItem.ToString();
-            if (!((Source)this.DataContext).Dictionary.ContainsKey(t)) { return; }
-            Dictionary<String, Double> l = ((Source)this.DataContext).Dictionary[t];
+            String sel = ((ComboBox)sender).SelectedItem.ToString();
+            if (!((Source)this.DataContext).Dictionary.ContainsKey(sel)) { return; }
+            Dictionary<String, Double> dict = ((Source)this.DataContext).Dictionary[sel];
             foreach (FrameworkElement c in Grid.Children)
             {
                 if (c.GetType() != typeof(TextBox)) { continue; }
-                if (!l.ContainsKey(c.Name)) { continue; }
+                if (!dict.ContainsKey(c.Name)) { continue; }
                 if (typeof(Source).GetProperty(c.Name + "_unk") == null) { continue; }
                 String unk = typeof(Source).GetProperty(c.Name + "_unk").GetValue(this.DataContext, null).ToString();
-                ((TextBox)c).Text = Calc.fromSI(l[c.Name], unk).ToString(CultureInfo.InvariantCulture);
+                ((TextBox)c).Text = Calc.fromSI(dict[c.Name], unk).ToString(CultureInfo.InvariantCulture);
             }
         }
 
@@ -199,16 +199,16 @@ namespace Stokes
         /// </summary>
         protected void Selector_Changed(object sender, SelectionChangedEventArgs e)
         {
-            String t = ((ComboBox)sender).SelectedItem.ToString();
-            if (!((Splitter)this.DataContext).Dictionary.ContainsKey(t)) { return; }
-            Dictionary<String, Double> l = ((Splitter)this.DataContext).Dictionary[t];
+            String sel = ((ComboBox)sender).SelectedItem.ToString();
+            if (!((Splitter)this.DataContext).Dictionary.ContainsKey(sel)) { return; }
+            Dictionary<String, Double> dict = ((Splitter)this.DataContext).Dictionary[sel];
             foreach (FrameworkElement c in Grid.Children)
             {
                 if (c.GetType() != typeof(TextBox)) { continue; }
-                if (!l.ContainsKey(c.Name)) { continue; }
+                if (!dict.ContainsKey(c.Name)) { continue; }
                 if (typeof(Splitter).GetProperty(c.Name + "_unk") == null) { continue; }
                 String unk = typeof(Splitter).GetProperty(c.Name + "_unk").GetValue(this.DataContext, null).ToString();
-                ((TextBox)c).Text = Calc.fromSI(l[c.Name], unk).ToString(CultureInfo.InvariantCulture);
+                ((TextBox)c).Text = Calc.fromSI(dict[c.Name], unk).ToString(CultureInfo.InvariantCulture);
             }
         }
 
