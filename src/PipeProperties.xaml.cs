@@ -83,9 +83,9 @@ namespace Stokes
             if (ScaleRecalc.IsChecked == true && ((Pipe)DataContext).Length > 0) {
                 // Length computed from the drawing at the old scale. The scheme is rescaled by
                 // entered/drawn length, e.g. 50 entered, 25 drawn gives factor 2.
-                var tmp_len = ((Pipe)DataContext).CalcAutoLength(scale_x, scale_y, ((Pipe)DataContext).Autolength);
+                var drawnLength = ((Pipe)DataContext).CalcAutoLength(scale_x, scale_y, ((Pipe)DataContext).Autolength);
                 // A pipe with no drawn length in this mode gives no factor.
-                if (tmp_len > 0) MainWindow.context.Scheme.Rescale(((Pipe)DataContext).Length / tmp_len);
+                if (drawnLength > 0) MainWindow.context.Scheme.Rescale(((Pipe)DataContext).Length / drawnLength);
                 scale_x = MainWindow.context.Scheme.ScaleX;
                 scale_y = MainWindow.context.Scheme.ScaleY;
             }
