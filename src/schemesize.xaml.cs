@@ -44,9 +44,9 @@ namespace Stokes
         private void RecalcScales() {
             int w = 0;
             int h = 0;
-            int z = 1;
-            if (Int32.TryParse(Width.Text, out z) && z >= 50) { w = z; }
-            if (Int32.TryParse(Height.Text, out z) && z >= 50) { h = z; }
+            int parsed = 1;
+            if (Int32.TryParse(Width.Text, out parsed) && parsed >= 50) { w = parsed; }
+            if (Int32.TryParse(Height.Text, out parsed) && parsed >= 50) { h = parsed; }
             // Dividing by a zero width gives infinity or NaN here; the check below keeps that out
             // of the text box.
             double sx = Calc.fromSI(sx0 * w0 / w, MainWindow.context.Scheme.Length_unk);
@@ -77,9 +77,9 @@ namespace Stokes
             bool m = (Move.IsChecked == true);
             int w = MainWindow.context.Scheme.Width;
             int h = MainWindow.context.Scheme.Height;
-            int z = 1;
-            if (Int32.TryParse(Width.Text, out z) && z >= 50) { w = z; }
-            if (Int32.TryParse(Height.Text, out z) && z >= 50) { h = z; }
+            int parsed = 1;
+            if (Int32.TryParse(Width.Text, out parsed) && parsed >= 50) { w = parsed; }
+            if (Int32.TryParse(Height.Text, out parsed) && parsed >= 50) { h = parsed; }
             ScaleX.Text = ScaleX.Text.Replace(",", ".");
             ScaleY.Text = ScaleY.Text.Replace(",", ".");
             ScaleX.GetBindingExpression(TextBox.TextProperty).UpdateSource();
@@ -99,9 +99,9 @@ namespace Stokes
                 ((Scheme)this.DataContext).Resize(w, h, m);
                 // A positive result from the rescale means the undo copy of the scheme needs
                 // recalculating.
-                int f = ((Scheme)this.DataContext).Rescale(1);
+                int changed = ((Scheme)this.DataContext).Rescale(1);
                 MainWindow.context.Saves.AddUndo();
-                if (f > 0) { MainWindow.context.Saves.CurrentUndoScheme.Recalc(); }                
+                if (changed > 0) { MainWindow.context.Saves.CurrentUndoScheme.Recalc(); }                
                 // The new values become the base, so a second Apply with no further edits does
                 // nothing.
                 w0 = ((Scheme)this.DataContext).Width;
