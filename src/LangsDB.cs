@@ -30,7 +30,7 @@ namespace Stokes
                     while (!reader.EndOfStream)
                     {
                         line = reader.ReadLine().Trim();
-                        buf = line.Split('\u0009');
+                        buf = line.Split('\t');
                         // Spaces and punctuation in the key become underscores, so "Flow rate,
                         // m/s" is stored as "flow_rate__m_s".
                         buf[0] = buf[0].Replace(" ", "_").Replace("/", "_").Replace(",", "_").Replace(".", "_").Replace("|", "_").Replace("-", "_").Replace("+", "_");

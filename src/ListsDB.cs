@@ -34,7 +34,7 @@ namespace Stokes
                         line = reader.ReadLine();
                         // Each line is split on tab: the first column is the key and the second
                         // holds the values.
-                        buf = line.Split('\u0009');
+                        buf = line.Split('\t');
                         // Lines whose key begins with '#' are comments; lines without a tab are
                         // skipped.
                         if (buf.Length >= 2 && !buf[0].StartsWith("#")) {
