@@ -24,7 +24,6 @@ namespace Stokes
                     //Create dictionary from file
                     StreamReader reader = new StreamReader(File.Open(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).ToString() + @"\Lang\" + Lang + ".tsv", FileMode.Open));
                     string line;
-                    int n = 0;
                     string[] buf;
 
                     while (!reader.EndOfStream)
@@ -42,8 +41,6 @@ namespace Stokes
                             buf[1] = buf[1].Replace("\\n", "\n");
                             dict.Add(buf[0].ToLower(), buf[1]);
                         }
-
-                        n++;
                     }
                     reader.Close();
                 }

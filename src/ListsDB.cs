@@ -26,7 +26,6 @@ namespace Stokes
                     //Read dictionary from file
                     using StreamReader reader = new StreamReader(File.Open(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).ToString() + @"\DB\" + fname, FileMode.Open));
                     string line;
-                    int n = 0;
                     string[] buf;
 
                     while (!reader.EndOfStream)
@@ -63,8 +62,6 @@ namespace Stokes
                                 dict.Add(buf[0].Trim(), list);
                             }
                         }
-
-                        n++;
                     }
                     reader.Close();
                 }
