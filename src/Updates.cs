@@ -27,16 +27,16 @@ namespace Stokes
 			if (res == null) return -1; // Сервер не отвечает
 			// Expected form is ok, version and change notes separated by tabs; trimming drops a
 			// trailing newline before the split.
-			var ress = res.Trim().Split('\t');
-			if (ress.Length != 3) return -2; // Плохой ответ сервера
-			if (ress[0] != "ok") return -3; // Плохой ответ apiHandler
+			var fields = res.Trim().Split('\t');
+			if (fields.Length != 3) return -2; // Плохой ответ сервера
+			if (fields[0] != "ok") return -3; // Плохой ответ apiHandler
 
 			// Данные получены корректно
 
 			// Записываем в статическую переменную
-			LastVer = ress[1];
+			LastVer = fields[1];
 			// Stored even when the version does not parse.
-			LastChanges = ress[2];
+			LastChanges = fields[2];
 			System.Version lastver;
 			// An unparsable version leaves lastver null, which compares as not newer. Missing
 			// parts count lower, so "1.2.5" is older than assembly version 1.2.5.0.
@@ -54,15 +54,15 @@ namespace Stokes
 			var params_str = "action=last_beta&comp="+comp+"&ver="+ver.ToString()+"&lang="+lang;
 			var res = Http.Post("http://updates.example/api/lastBeta/", params_str);
 			if (res == null) return -1; // Сервер не отвечает
-			var ress = res.Trim().Split('\t');
-			if (ress.Length != 3) return -2; // Плохой ответ сервера
-			if (ress[0] != "ok") return -3; // Плохой ответ apiHandler
+			var fields = res.Trim().Split('\t');
+			if (fields.Length != 3) return -2; // Плохой ответ сервера
+			if (fields[0] != "ok") return -3; // Плохой ответ apiHandler
 
 			// Данные получены корректно
 
 			// Записываем в статическую переменную
-			LastBeta = ress[1];
-			LastBetaChanges = ress[2];
+			LastBeta = fields[1];
+			LastBetaChanges = fields[2];
 			System.Version lastbeta;
 			// Same rules as CheckLastVer.
 			System.Version.TryParse(LastBeta, out lastbeta);
