@@ -139,8 +139,8 @@ namespace Stokes
             double tmp = -1;
             // Runs on every key release. Text that fails to parse yields 0, so a 0 is trusted only
             // when the text itself starts with "0".
-            double.TryParse(Length.Text.Replace(",", "."), System.Globalization.NumberStyles.Any,
-                            System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out tmp);
+            double.TryParse(Length.Text.Replace(",", "."), NumberStyles.Any,
+                            CultureInfo.InvariantCulture.NumberFormat, out tmp);
             if (tmp == 0 && Length.Text.Length > 0 && Length.Text.Substring(0,1) != "0") tmp = -1;
             // Negative or unparsable input leaves the remembered length unchanged.
             if (tmp >= 0) this.length_fix = tmp;

@@ -37,10 +37,10 @@ namespace Stokes
 			LastVer = fields[1];
 			// Stored even when the version does not parse.
 			LastChanges = fields[2];
-			System.Version lastver;
+			Version lastver;
 			// An unparsable version leaves lastver null, which compares as not newer. Missing
 			// parts count lower, so "1.2.5" is older than assembly version 1.2.5.0.
-			System.Version.TryParse(LastVer, out lastver);
+			Version.TryParse(LastVer, out lastver);
 			if (lastver > ver) return 10; // Есть новее
 			return 0; // Нет новее
 		}
@@ -63,9 +63,9 @@ namespace Stokes
 			// Записываем в статическую переменную
 			LastBeta = fields[1];
 			LastBetaChanges = fields[2];
-			System.Version lastbeta;
+			Version lastbeta;
 			// Same rules as CheckLastVer.
-			System.Version.TryParse(LastBeta, out lastbeta);
+			Version.TryParse(LastBeta, out lastbeta);
 			if (lastbeta > ver) return 10; // Есть новее
 			return 0; // Нет новее
 		}

@@ -28,7 +28,7 @@ namespace Stokes
 			string lang = App.Trans.Lang;
 			Process.Start("http://pipe-tools.example/"+lang+"/license/?utm_source=stokes&utm_medium=program&utm_campaign=about&utm_content=license");
 		}
-		protected void KeyPress(object sender, System.Windows.Input.KeyEventArgs e) {
+		protected void KeyPress(object sender, KeyEventArgs e) {
 			// Return and Escape both just close the dialog, because it has nothing to save.
 			if (e.Key == Key.Return || e.Key == Key.Escape) {
 				this.Close();

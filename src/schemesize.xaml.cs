@@ -62,8 +62,8 @@ namespace Stokes
             // The manual length field is shown only for the first entry or when nothing is
             // selected.
             int i = AutoLength.SelectedItem != null ? AutoLength.SelectedIndex : 0;
-            Length.Visibility = (i <= 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
-            Length_un.Visibility = (i <= 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
+            Length.Visibility = (i <= 0 ? Visibility.Visible : Visibility.Collapsed);
+            Length_un.Visibility = (i <= 0 ? Visibility.Visible : Visibility.Collapsed);
         }
 
         protected void Ok_Click(object sender, RoutedEventArgs e) { save(); Close(); }
