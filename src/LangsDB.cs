@@ -22,7 +22,7 @@ namespace Stokes
 
                 try {
                     //Create dictionary from file
-                    StreamReader reader = new StreamReader(File.Open(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).ToString() + @"\Lang\" + Lang + ".tsv", FileMode.Open));
+                    StreamReader reader = new StreamReader(File.Open(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Lang\" + Lang + ".tsv", FileMode.Open));
                     string line;
                     string[] buf;
 

@@ -24,7 +24,7 @@ namespace Stokes
 
                 try {
                     //Read dictionary from file
-                    using StreamReader reader = new StreamReader(File.Open(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).ToString() + @"\DB\" + fname, FileMode.Open));
+                    using StreamReader reader = new StreamReader(File.Open(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\DB\" + fname, FileMode.Open));
                     string line;
                     string[] buf;
 
