@@ -136,14 +136,14 @@ namespace Stokes
 
         private void Length_Changed(object sender, RoutedEventArgs e) {
             // autoremember value if it's changed        
-            double tmp = -1;
+            double typed = -1;
             // Runs on every key release. Text that fails to parse yields 0, so a 0 is trusted only
             // when the text itself starts with "0".
             double.TryParse(Length.Text.Replace(",", "."), NumberStyles.Any,
-                            CultureInfo.InvariantCulture.NumberFormat, out tmp);
-            if (tmp == 0 && Length.Text.Length > 0 && Length.Text.Substring(0,1) != "0") tmp = -1;
+                            CultureInfo.InvariantCulture.NumberFormat, out typed);
+            if (typed == 0 && Length.Text.Length > 0 && Length.Text.Substring(0,1) != "0") typed = -1;
             // Negative or unparsable input leaves the remembered length unchanged.
-            if (tmp >= 0) this.length_fix = tmp;
+            if (typed >= 0) this.length_fix = typed;
         }
 
     }
