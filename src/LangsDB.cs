@@ -22,15 +22,14 @@ namespace Stokes
 
                 try {
                     //Create dictionary from file
-                    StreamReader reader = new StreamReader(File.Open(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).ToString() + @"\Lang\" + Lang + ".tsv", FileMode.Open));
+                    StreamReader reader = new StreamReader(File.Open(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Lang\" + Lang + ".tsv", FileMode.Open));
                     string line;
-                    int n = 0;
                     string[] buf;
 
                     while (!reader.EndOfStream)
                     {
                         line = reader.ReadLine().Trim();
-                        buf = line.Split('\u0009');
+                        buf = line.Split('\t');
                         // Spaces and punctuation in the key become underscores, so "Flow rate,
                         // m/s" is stored as "flow_rate__m_s".
                         buf[0] = buf[0].Replace(" ", "_").Replace("/", "_").Replace(",", "_").Replace(".", "_").Replace("|", "_").Replace("-", "_").Replace("+", "_");
@@ -42,8 +41,6 @@ namespace Stokes
                             buf[1] = buf[1].Replace("\\n", "\n");
                             dict.Add(buf[0].ToLower(), buf[1]);
                         }
-
-                        n++;
                     }
                     reader.Close();
                 }

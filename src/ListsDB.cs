@@ -24,9 +24,8 @@ namespace Stokes
 
                 try {
                     //Read dictionary from file
-                    using StreamReader reader = new StreamReader(File.Open(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).ToString() + @"\DB\" + fname, FileMode.Open));
+                    using StreamReader reader = new StreamReader(File.Open(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\DB\" + fname, FileMode.Open));
                     string line;
-                    int n = 0;
                     string[] buf;
 
                     while (!reader.EndOfStream)
@@ -34,7 +33,7 @@ namespace Stokes
                         line = reader.ReadLine();
                         // Each line is split on tab: the first column is the key and the second
                         // holds the values.
-                        buf = line.Split('\u0009');
+                        buf = line.Split('\t');
                         // Lines whose key begins with '#' are comments; lines without a tab are
                         // skipped.
                         if (buf.Length >= 2 && !buf[0].StartsWith("#")) {
@@ -63,8 +62,6 @@ namespace Stokes
                                 dict.Add(buf[0].Trim(), list);
                             }
                         }
-
-                        n++;
                     }
                     reader.Close();
                 }

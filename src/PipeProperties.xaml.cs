@@ -83,9 +83,9 @@ namespace Stokes
             if (ScaleRecalc.IsChecked == true && ((Pipe)DataContext).Length > 0) {
                 // Length computed from the drawing at the old scale. The scheme is rescaled by
                 // entered/drawn length, e.g. 50 entered, 25 drawn gives factor 2.
-                var tmp_len = ((Pipe)DataContext).CalcAutoLength(scale_x, scale_y, ((Pipe)DataContext).Autolength);
+                var drawnLength = ((Pipe)DataContext).CalcAutoLength(scale_x, scale_y, ((Pipe)DataContext).Autolength);
                 // A pipe with no drawn length in this mode gives no factor.
-                if (tmp_len > 0) MainWindow.context.Scheme.Rescale(((Pipe)DataContext).Length / tmp_len);
+                if (drawnLength > 0) MainWindow.context.Scheme.Rescale(((Pipe)DataContext).Length / drawnLength);
                 scale_x = MainWindow.context.Scheme.ScaleX;
                 scale_y = MainWindow.context.Scheme.ScaleY;
             }
@@ -106,8 +106,8 @@ namespace Stokes
                 if (row.GetType() != typeof(TextBox)) continue;
                 if (!dict.ContainsKey(row.Name)) continue;
                 if (typeof(Pipe).GetProperty(row.Name + "_unk") == null) continue;
-                string u = typeof(Pipe).GetProperty(row.Name + "_unk").GetValue((Pipe)this.DataContext).ToString();
-                ((TextBox)row).Text = Calc.fromSI(dict[row.Name], u).ToString((IFormatProvider)CultureInfo.InvariantCulture);
+                string u = typeof(Pipe).GetProperty(row.Name + "_unk").GetValue(this.DataContext).ToString();
+                ((TextBox)row).Text = Calc.fromSI(dict[row.Name], u).ToString(CultureInfo.InvariantCulture);
             }
         }
 
@@ -136,14 +136,14 @@ namespace Stokes
 
         private void Length_Changed(object sender, RoutedEventArgs e) {
             // autoremember value if it's changed        
-            double tmp = -1;
+            double typed = -1;
             // Runs on every key release. Text that fails to parse yields 0, so a 0 is trusted only
             // when the text itself starts with "0".
-            double.TryParse(Length.Text.Replace(",", "."), System.Globalization.NumberStyles.Any,
-                            System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out tmp);
-            if (tmp == 0 && Length.Text.Length > 0 && Length.Text.Substring(0,1) != "0") tmp = -1;
+            double.TryParse(Length.Text.Replace(",", "."), NumberStyles.Any,
+                            CultureInfo.InvariantCulture.NumberFormat, out typed);
+            if (typed == 0 && Length.Text.Length > 0 && Length.Text.Substring(0,1) != "0") typed = -1;
             // Negative or unparsable input leaves the remembered length unchanged.
-            if (tmp >= 0) this.length_fix = tmp;
+            if (typed >= 0) this.length_fix = typed;
         }
 
     }

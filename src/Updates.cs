@@ -27,20 +27,20 @@ namespace Stokes
 			if (res == null) return -1; // Сервер не отвечает
 			// Expected form is ok, version and change notes separated by tabs; trimming drops a
 			// trailing newline before the split.
-			var ress = res.Trim().Split('\t');
-			if (ress.Length != 3) return -2; // Плохой ответ сервера
-			if (ress[0] != "ok") return -3; // Плохой ответ apiHandler
+			var fields = res.Trim().Split('\t');
+			if (fields.Length != 3) return -2; // Плохой ответ сервера
+			if (fields[0] != "ok") return -3; // Плохой ответ apiHandler
 
 			// Данные получены корректно
 
 			// Записываем в статическую переменную
-			LastVer = ress[1];
+			LastVer = fields[1];
 			// Stored even when the version does not parse.
-			LastChanges = ress[2];
-			System.Version lastver;
+			LastChanges = fields[2];
+			Version lastver;
 			// An unparsable version leaves lastver null, which compares as not newer. Missing
 			// parts count lower, so "1.2.5" is older than assembly version 1.2.5.0.
-			System.Version.TryParse(LastVer, out lastver);
+			Version.TryParse(LastVer, out lastver);
 			if (lastver > ver) return 10; // Есть новее
 			return 0; // Нет новее
 		}
@@ -54,18 +54,18 @@ namespace Stokes
 			var params_str = "action=last_beta&comp="+comp+"&ver="+ver.ToString()+"&lang="+lang;
 			var res = Http.Post("http://updates.example/api/lastBeta/", params_str);
 			if (res == null) return -1; // Сервер не отвечает
-			var ress = res.Trim().Split('\t');
-			if (ress.Length != 3) return -2; // Плохой ответ сервера
-			if (ress[0] != "ok") return -3; // Плохой ответ apiHandler
+			var fields = res.Trim().Split('\t');
+			if (fields.Length != 3) return -2; // Плохой ответ сервера
+			if (fields[0] != "ok") return -3; // Плохой ответ apiHandler
 
 			// Данные получены корректно
 
 			// Записываем в статическую переменную
-			LastBeta = ress[1];
-			LastBetaChanges = ress[2];
-			System.Version lastbeta;
+			LastBeta = fields[1];
+			LastBetaChanges = fields[2];
+			Version lastbeta;
 			// Same rules as CheckLastVer.
-			System.Version.TryParse(LastBeta, out lastbeta);
+			Version.TryParse(LastBeta, out lastbeta);
 			if (lastbeta > ver) return 10; // Есть новее
 			return 0; // Нет новее
 		}
